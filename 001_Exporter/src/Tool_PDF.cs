@@ -82,7 +82,7 @@ namespace Exporter
                 var cb = pdfWriter.DirectContent;
                 cb.SetLineWidth(1f);
                 cb.SetLineDash(1, 2, 0);
-                cb.SetRGBColorStroke(180, 180, 180);
+                cb.SetRgbColorStroke(180, 180, 180);
                 var position = pdfWriter.GetVerticalPosition(true);
                 cb.MoveTo(document.LeftMargin, position);
                 cb.LineTo(document.PageSize.Width - document.RightMargin, position);
@@ -157,7 +157,7 @@ namespace Exporter
         /// </summary>
         private void AddNewLine()
         {
-            var newLine = new Paragraph(Chunk.NEWLINE);
+            var newLine = new Paragraph(Chunk.Newline);
             border.InitBorderParameter();
             document.Add(newLine);
             border.SetActive(false);
@@ -233,12 +233,12 @@ namespace Exporter
                 if(!string.IsNullOrEmpty(sender) && !message.IsRight)
                 {
                     var senderSelector = new FontSelector();
-                    senderSelector.AddFont(FontFactory.GetFont(FontFactory.HELVETICA, 20, Font.BOLD, BaseColor.BLACK));
-                    senderSelector.AddFont(FontFactory.GetFont("C:\\Windows\\Fonts\\seguisym.ttf", BaseFont.IDENTITY_H, BaseFont.NOT_EMBEDDED, fontSize, Font.NORMAL, BaseColor.BLACK));
-                    senderSelector.AddFont(FontFactory.GetFont("C:\\Windows\\Fonts\\cambria.ttc", BaseFont.IDENTITY_H, BaseFont.NOT_EMBEDDED, fontSize, Font.NORMAL, BaseColor.BLACK));
-                    senderSelector.AddFont(FontFactory.GetFont("C:\\Windows\\Fonts\\georgia.ttf", BaseFont.IDENTITY_H, BaseFont.NOT_EMBEDDED, fontSize, Font.NORMAL, BaseColor.BLACK));
-                    senderSelector.AddFont(FontFactory.GetFont("C:\\Windows\\Fonts\\msyh.ttc,0", BaseFont.IDENTITY_H, BaseFont.NOT_EMBEDDED, fontSize, Font.NORMAL, BaseColor.BLACK));
-                    senderSelector.AddFont(FontFactory.GetFont("C:\\Windows\\Fonts\\micross.ttf", BaseFont.IDENTITY_H, BaseFont.NOT_EMBEDDED, fontSize, Font.NORMAL, BaseColor.BLACK));
+                    senderSelector.AddFont(FontFactory.GetFont(FontFactory.HELVETICA, 20, Font.BOLD, BaseColor.Black));
+                    senderSelector.AddFont(FontFactory.GetFont("C:\\Windows\\Fonts\\seguisym.ttf", BaseFont.IDENTITY_H, BaseFont.NOT_EMBEDDED, fontSize, Font.NORMAL, BaseColor.Black));
+                    senderSelector.AddFont(FontFactory.GetFont("C:\\Windows\\Fonts\\cambria.ttc", BaseFont.IDENTITY_H, BaseFont.NOT_EMBEDDED, fontSize, Font.NORMAL, BaseColor.Black));
+                    senderSelector.AddFont(FontFactory.GetFont("C:\\Windows\\Fonts\\georgia.ttf", BaseFont.IDENTITY_H, BaseFont.NOT_EMBEDDED, fontSize, Font.NORMAL, BaseColor.Black));
+                    senderSelector.AddFont(FontFactory.GetFont("C:\\Windows\\Fonts\\msyh.ttc,0", BaseFont.IDENTITY_H, BaseFont.NOT_EMBEDDED, fontSize, Font.NORMAL, BaseColor.Black));
+                    senderSelector.AddFont(FontFactory.GetFont("C:\\Windows\\Fonts\\micross.ttf", BaseFont.IDENTITY_H, BaseFont.NOT_EMBEDDED, fontSize, Font.NORMAL, BaseColor.Black));
                     var senderPara = new Paragraph(senderSelector.Process(sender));
                     senderPara.Alignment = Element.ALIGN_LEFT;
                     border.InitBorderParameter();
@@ -383,7 +383,7 @@ namespace Exporter
                 var w = document.PageSize.Width / 2 - document.LeftMargin - document.RightMargin + offset*2;
                 if (IsLeft)
                 {                    
-                    pcb.SetRGBColorFill(240, 240, 240);  
+                    pcb.SetRgbColorFill(240, 240, 240);  
                     pcb.RoundRectangle(
                        document.Left - offset,
                        document.BottomMargin - offset,
@@ -394,7 +394,7 @@ namespace Exporter
                 }
                 else
                 {
-                    pcb.SetRGBColorFill(210,246,203);
+                    pcb.SetRgbColorFill(210,246,203);
                     pcb.RoundRectangle(
                        document.PageSize.Width/2+document.LeftMargin - offset,
                        document.BottomMargin - offset,
@@ -421,7 +421,7 @@ namespace Exporter
                 var w = document.PageSize.Width / 2 - document.LeftMargin - document.RightMargin + offset * 2;
                 if (IsLeft)
                 {
-                    pcb.SetRGBColorFill(240, 240, 240);
+                    pcb.SetRgbColorFill(240, 240, 240);
                     pcb.RoundRectangle(
                        document.Left - offset,
                        paragraphPosition - offset,
@@ -437,7 +437,7 @@ namespace Exporter
                 }
                 else
                 {
-                    pcb.SetRGBColorFill(210, 246, 203);
+                    pcb.SetRgbColorFill(210, 246, 203);
                     pcb.RoundRectangle(
                        document.PageSize.Width / 2 + document.LeftMargin - offset,
                        paragraphPosition - offset,
@@ -459,7 +459,7 @@ namespace Exporter
                 var w = document.PageSize.Width / 2 - document.LeftMargin - document.RightMargin + offset * 2;
                 if (IsLeft)
                 {
-                    pcb.SetRGBColorFill(240, 240, 240);
+                    pcb.SetRgbColorFill(240, 240, 240);
                     pcb.RoundRectangle(
                        document.Left - offset,
                        paragraphPosition - offset,
@@ -475,7 +475,7 @@ namespace Exporter
                 }
                 else
                 {
-                    pcb.SetRGBColorFill(210, 246, 203);
+                    pcb.SetRgbColorFill(210, 246, 203);
                     pcb.RoundRectangle(
                        document.PageSize.Width / 2 + document.LeftMargin - offset,
                        paragraphPosition - offset,
