@@ -11,9 +11,9 @@ namespace Exporter
         private const int MaxColumns = 256;
         /// <summary>
         /// Sheets are split at this row count, which also bounds how many data rows one sheet
-        /// receives.
+        /// receives: 65,535 data rows plus the header fill the 65,536 rows of an .xls sheet.
         /// </summary>
-        private int EXCEL03_MaxRow = 1048575;               
+        private int EXCEL03_MaxRow = 65535;               
         private static ExcelExporterHelper instance;
 
         public static ExcelExporterHelper Instance
@@ -69,17 +69,17 @@ namespace Exporter
                 }
                 else
                 {
-                    // For example, with 2,500,000 rows this gives 2 full sheets named Sheet10 and
+                    // For example, with 150,000 rows this gives 2 full sheets named Sheet10 and
                     // Sheet11, and then a remainder sheet named Sheet12.
                     int page = dt.Rows.Count / EXCEL03_MaxRow;
                     for (int i = 0; i < page; i++)
                     {
                         var startRow = i * EXCEL03_MaxRow;
-                        var endRow = i * EXCEL03_MaxRow + EXCEL03_MaxRow;
+                        var endRow = i * EXCEL03_MaxRow + EXCEL03_MaxRow - 1;
                         DataWrite2Sheet(dt, startRow, endRow, workBook, sheetName + i.ToString());
                     }
-                    int lastRowCount = dt.Rows.Count % EXCEL03_MaxRow - 1;
-                    DataWrite2Sheet(dt, dt.Rows.Count - lastRowCount, lastRowCount, workBook, sheetName + page.ToString());
+                    int lastRowCount = dt.Rows.Count % EXCEL03_MaxRow;
+                    DataWrite2Sheet(dt, dt.Rows.Count - lastRowCount, dt.Rows.Count - 1, workBook, sheetName + page.ToString());
                 }
                 workBook.Write(ms);
             }
