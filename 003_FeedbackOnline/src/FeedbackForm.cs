@@ -112,6 +112,12 @@ namespace FeedbackOnline
         {
             this.InitializeComponent();
             this.StartPosition = System.Windows.Forms.FormStartPosition.Manual;
+            // App.config "chatUrl" points the chat page elsewhere; empty keeps the address above.
+            var chatUrl = System.Configuration.ConfigurationManager.AppSettings["chatUrl"];
+            if (!string.IsNullOrEmpty(chatUrl))
+            {
+                baseUrl = chatUrl;
+            }
         }
 
         /// <summary>
