@@ -25,7 +25,7 @@ namespace Syromex.UpgradeWrap
         /// This folder is passed to the tasks, to the updater UI, and to ClientSocket as the
         /// service location.
         /// </summary>
-        private static string portPath = @"C:\ProgramData\Syromex\ModuleUpgrade\";
+        private static string portPath = RecordFileHelper.RootPath + Path.DirectorySeparatorChar;
         /// <summary>
         /// The value is in seconds. It must be set before a query, because it is read when the
         /// tasks are created.
@@ -906,15 +906,15 @@ namespace Syromex.UpgradeWrap
             {
                 if (file.Exists)
                 {
-                    // The substring keeps the leading backslash, so appending it to lastPath gives
+                    // The substring keeps the leading separator, so appending it to lastPath gives
                     // a full target path. Existing files are overwritten.
-                    desName2 = file.FullName.Substring(file.FullName.LastIndexOf('\\'));
+                    desName2 = file.FullName.Substring(file.FullName.LastIndexOf(Path.DirectorySeparatorChar));
                     file.CopyTo(lastPath + desName2, true);
                 }
             }
             foreach (DirectoryInfo dir in folders.GetDirectories())
             {
-                string desName = dir.FullName.Substring(dir.FullName.LastIndexOf('\\'));
+                string desName = dir.FullName.Substring(dir.FullName.LastIndexOf(Path.DirectorySeparatorChar));
                 string newFolder = lastPath + desName;
                 if (!Directory.Exists(newFolder))
                 {
@@ -924,7 +924,7 @@ namespace Syromex.UpgradeWrap
                 // folder is copied under the same parent.
                 lastPath = newFolder;
                 CopyFile(dir, lastPath);
-                lastPath = lastPath.Substring(0, lastPath.LastIndexOf('\\'));
+                lastPath = lastPath.Substring(0, lastPath.LastIndexOf(Path.DirectorySeparatorChar));
             }
         }
         #endregion
