@@ -12,7 +12,7 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Utilities;
 using WMM.Common;
-using WMM.Device;
+using Syromex.UpgradeWrap.Tasks;
 using SymeLio.Utils;
 
 namespace SymeLio
@@ -168,7 +168,7 @@ namespace SymeLio
                 return false;
             },
             null,
-            (object Sender, SyncCompletedEventArgs e) =>
+            (object Sender, AsyncTaskCompletedEventArgs e) =>
             {
                 if (bResult)
                 {
@@ -241,7 +241,7 @@ namespace SymeLio
                 }
                 return false;
             }, null,
-            (object Sender, SyncCompletedEventArgs e) =>
+            (object Sender, AsyncTaskCompletedEventArgs e) =>
             {
                 //完成后相关逻辑
                 if (completeCallBack != null)
@@ -321,7 +321,7 @@ namespace SymeLio
                 }
                 return false;
             }, null,
-            (object Sender, SyncCompletedEventArgs e) =>
+            (object Sender, AsyncTaskCompletedEventArgs e) =>
             {
                 if (completeCallBack != null)
                 {
@@ -406,7 +406,7 @@ namespace SymeLio
                 bResult = false;
                 return false;
             }, null,
-            (object Sender, SyncCompletedEventArgs e) =>
+            (object Sender, AsyncTaskCompletedEventArgs e) =>
             {
                 if (completeCallBack != null)
                 {
@@ -460,7 +460,7 @@ namespace SymeLio
                 }
                 return false;
             }, null,
-           (object Sender, SyncCompletedEventArgs e) =>
+           (object Sender, AsyncTaskCompletedEventArgs e) =>
            {
                if (completeCallBack != null)
                {

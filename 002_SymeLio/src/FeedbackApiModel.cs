@@ -30,7 +30,7 @@ namespace SymeLio
         {
             get
             {
-                return CommonFunction.SignFeedbackParam(this, Program.access_secret);
+                return CommonFunction.CommonFunction.SignFeedbackParam(this, Program.access_secret);
             }
         }
 

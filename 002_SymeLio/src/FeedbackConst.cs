@@ -7,10 +7,10 @@ namespace SymeLio
     class WSIDConst
     {
         public static string pay_appID = "YOUR_PAY_APP_ID";
-        public static string apiGetAccessTokenURL = "https://api.feedback-portal.example/v3/user/client/token";
-        public static string apiGetAliCredentialURL = "https://api.feedback-portal.example/v1/support/oss/credential?op={0}";
-        public static string ApiTicketBaseUrl = "https://api.feedback-portal.example/v1/support/tickets";
-        public static string ApiDynamicBaseUrl = "https://api.feedback-portal.example/v1/support/forms/dynamic?channel=3&product_id={0}&lang={1}";
+        public static string apiGetAccessTokenURL = CommonFunction.CommonFunction.GetEffectiveFeedbackUrl("https://api.feedback-portal.example/v3/user/client/token");
+        public static string apiGetAliCredentialURL = CommonFunction.CommonFunction.GetEffectiveFeedbackUrl("https://api.feedback-portal.example/v1/support/oss/credential?op={0}");
+        public static string ApiTicketBaseUrl = CommonFunction.CommonFunction.GetEffectiveFeedbackUrl("https://api.feedback-portal.example/v1/support/tickets");
+        public static string ApiDynamicBaseUrl = CommonFunction.CommonFunction.GetEffectiveFeedbackUrl("https://api.feedback-portal.example/v1/support/forms/dynamic?channel=3&product_id={0}&lang={1}");
         public static string apiGetLoginCodeUrl = "https://api.feedback-portal.example/v3/user/once-login-code";
     }
 
@@ -20,8 +20,8 @@ namespace SymeLio
         /// Endpoints for fetching upload credentials and for linking uploaded logs to a feedback
         /// record.
         /// </summary>
-        public static string apiGetFeedbackAliCredentialURL = "https://prod-web.feedback-portal.example/api/v1/prodweb/feedback/sts";
-        public static string apiGetFeedbackLogRelateURL = "https://prod-web.feedback-portal.example/api/v1/prodweb/feedback/log/relate";
-        public static string apiFeedbackHtml5URL = "https://wgp.feedback-portal.example/feedback/";
+        public static string apiGetFeedbackAliCredentialURL = CommonFunction.CommonFunction.GetEffectiveFeedbackUrl("https://prod-web.feedback-portal.example/api/v1/prodweb/feedback/sts");
+        public static string apiGetFeedbackLogRelateURL = CommonFunction.CommonFunction.GetEffectiveFeedbackUrl("https://prod-web.feedback-portal.example/api/v1/prodweb/feedback/log/relate");
+        public static string apiFeedbackHtml5URL = CommonFunction.CommonFunction.GetEffectiveFeedbackUrl("https://wgp.feedback-portal.example/feedback/");
     }
 }

@@ -10,8 +10,6 @@ using Utilities;
 using WMM.Common;
 using WUL.Forms;
 using WUL.Ctrls;
-using WUL;
-using WUL.Win;
 
 namespace SymeLio
 {
@@ -420,7 +418,7 @@ namespace SymeLio
             if (serverParams != null)
             {
                 string url = serverParams["url"].ToString();
-                CommonFunction.OpenUrl(url, false);
+                CommonFunction.CommonFunction.OpenUrl(url, false);
             }
         }
 
@@ -519,6 +517,7 @@ namespace SymeLio
 
         public void CallJsInvoke(string action, object json)
         {
+            webView.Document.InvokeScript(action, new object[] { json });
         }
 
         protected override void OnFormClosing(FormClosingEventArgs e)
@@ -569,7 +568,7 @@ namespace SymeLio
             e.Cancel = true;
             this.SafeBeginInvoke((MethodInvoker)(() =>
             {
-                CommonFunction.OpenUrl(e.Url.ToString(), false);
+                CommonFunction.CommonFunction.OpenUrl(e.Url.ToString(), false);
             }));
         }
 

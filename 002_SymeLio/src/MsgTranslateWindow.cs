@@ -13,6 +13,7 @@ namespace SymeLio
         {
             this.winPro = winPro;
             CreateParams cp = new CreateParams();
+            cp.Caption = string.Empty;
             this.CreateHandle(cp);
         }
 

@@ -11,11 +11,9 @@ using System.Text;
 using System.Windows.Forms;
 using WMM.Common;
 using WMM.Configuration;
-using WMM.Device;
-using WMM.Upgrade;
 using WUL.Localization;
 using WUL.Ctrls;
-using Tasks;
+using Syromex.UpgradeWrap.Tasks;
 using Utilities;
 using WUL.Engine;
 using System.Drawing;
@@ -301,7 +299,7 @@ namespace SymeLio
             lang = GetLangID();
             // Source is serialized to JSON and then URL-encoded, so its quotes and braces survive
             // being put inside a single query parameter.
-            string jsonSource = CommonFunction.UrlEncode(JsonConvert.SerializeObject(this.Source), Encoding.UTF8);
+            string jsonSource = CommonFunction.CommonFunction.UrlEncode(JsonConvert.SerializeObject(this.Source), Encoding.UTF8);
             var fbparams = String.Format("fid={0}&embed=desktop&lang={1}&theme={2}&source={3}", fid, GetLangID(), theme, jsonSource);
             return String.Format("{0}?{1}", baseUrl, fbparams);
         }
@@ -648,7 +646,7 @@ namespace SymeLio
                     _webclient.Headers.Add("X-Prod-Ver", Application.ProductVersion);
                     // The URL is rewritten on every run and stored back in the field, so a second
                     // run of the same task starts from the already rewritten value.
-                    TokenUrl = CommonFunction.GetEffectiveFeedbackUrl(TokenUrl);
+                    TokenUrl = CommonFunction.CommonFunction.GetEffectiveFeedbackUrl(TokenUrl);
                     byte[] responseArray = _webclient.UploadValues(TokenUrl, nvc);
                     using (var reader = new StreamReader(new MemoryStream(responseArray), Encoding.UTF8))
                     {

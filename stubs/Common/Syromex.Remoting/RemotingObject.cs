@@ -1,15 +1,10 @@
 // Stand-in for the Syromex remoting library (Syromex.Remoting): the "remote" object is created in this process.
 using System;
 using System.Diagnostics;
+using System.Runtime.InteropServices;
 
 namespace Syromex.Remoting
 {
-    public enum RegistrationConnectionType
-    {
-        SingleUse,
-        MultipleUse
-    }
-
     public class RemotingObject : MarshalByRefObject
     {
         public static bool RegisterClassFactory(Type type, RegistrationConnectionType connectionType)
