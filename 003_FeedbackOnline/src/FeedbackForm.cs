@@ -245,6 +245,8 @@ namespace FeedbackOnline
                 try
                 {
                     Process proc = Process.GetProcessById(procId);
+                    // An open handle lets the next look-up find the process even after it exits.
+                    proc.Dispose();
                 }
                 catch
                 {
