@@ -46,7 +46,7 @@ namespace DrFone.Setup
                     var processes = Process.GetProcesses();
                     foreach (var process in processes)
                     {
-                        string pname = process.ProcessName;
+                        string pname = NameOf(process);
                         // This matches when the process name appears anywhere inside args[1],
                         // ignoring case. For example, "drfonebackup;adb" matches the processes
                         // "adb" and "drfonebackup", and also any process whose name is a shorter
@@ -147,7 +147,7 @@ namespace DrFone.Setup
                 var processes = Process.GetProcesses();
                 foreach (var process in processes)
                 {
-                    string pname = process.ProcessName;
+                    string pname = NameOf(process);
                     if (!string.IsNullOrEmpty(pname))
                     {
                         Console.WriteLine("find current sys process name:" + pname);
@@ -217,6 +217,20 @@ namespace DrFone.Setup
         }
 
         private const int MaxValueSize = 16384;
+
+        // Mono reads a process's name only when it is asked for, and throws once that process has
+        // exited; a process gone since the list was taken gets no name and is passed over.
+        private static string NameOf(Process process)
+        {
+            try
+            {
+                return process.ProcessName;
+            }
+            catch (InvalidOperationException)
+            {
+                return null;
+            }
+        }
 
         private static void KillProcessByPath(string path)
         {

@@ -12,6 +12,8 @@ namespace DrFone.Setup.Tests
         readonly string tmp = Path.Combine(Path.GetTempPath(), "zq" + Process.GetCurrentProcess().Id + Guid.NewGuid().ToString("N").Substring(0, 6));
         readonly string a, b, c;
         Process pa, pb, pc;
+        // Short-lived processes come and go during every run, as on a busy machine.
+        readonly Process churn = Process.Start(new ProcessStartInfo("sh", "-c \"while :; do sleep 0.02; done\"") { UseShellExecute = false });
 
         public DrFoneSetupTests()
         {
@@ -22,7 +24,7 @@ namespace DrFone.Setup.Tests
 
         public void Dispose()
         {
-            foreach (var p in new[] { pa, pb, pc })
+            foreach (var p in new[] { pa, pb, pc, churn })
                 if (p != null && !p.HasExited) p.Kill();
             Directory.Delete(tmp, true);
         }
