@@ -65,18 +65,19 @@ namespace WUL.Ctrls
         {
         }
 
-        /// <summary>Called each time the window is about to become visible.</summary>
+        /// <summary>Called each time the window is shown, after its start position is applied.</summary>
         protected virtual void OnShowWindow(ShowWindowEventArgs args)
         {
         }
 
         protected override void SetVisibleCore(bool value)
         {
-            if (value && !Visible)
+            bool showing = value && !Visible;
+            base.SetVisibleCore(value);
+            if (showing)
             {
                 OnShowWindow(new ShowWindowEventArgs(true));
             }
-            base.SetVisibleCore(value);
         }
 
         /// <summary>Reapplies the loaded skin images to every control.</summary>

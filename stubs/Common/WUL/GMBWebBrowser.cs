@@ -68,6 +68,8 @@ namespace WUL.Ctrls
     public class GMBWebBrowser : Control
     {
         private string pendingUrl;
+        private bool waitShown;
+        private bool shownHooked;
 
         public object ObjectForScripting { get; set; }
 
@@ -102,11 +104,11 @@ namespace WUL.Ctrls
             Navigate(url, false);
         }
 
-        /// <summary>Loads the URL once the control's window exists.</summary>
+        /// <summary>Loads the URL off the UI thread once the control's window exists and has been shown.</summary>
         public void Navigate(string url, bool newWindow)
         {
             pendingUrl = url;
-            if (IsHandleCreated)
+            if (IsHandleCreated && !waitShown)
             {
                 Fetch();
             }
@@ -118,12 +120,22 @@ namespace WUL.Ctrls
             NewWindow2?.Invoke(this, e);
         }
 
+        /// <summary>The first page loads once the window holding the browser has been shown.</summary>
         protected override void OnHandleCreated(EventArgs e)
         {
             base.OnHandleCreated(e);
-            if (pendingUrl != null)
+            Form form = FindForm();
+            if (form != null && !shownHooked)
             {
-                Fetch();
+                shownHooked = waitShown = true;
+                form.Shown += (s, a) =>
+                {
+                    waitShown = false;
+                    if (pendingUrl != null)
+                    {
+                        Fetch();
+                    }
+                };
             }
         }
 
@@ -161,15 +173,16 @@ namespace WUL.Ctrls
 
         private void Loaded(string url, int status, string page, string reason)
         {
-            Url = url;
             if (page == null)
             {
                 Text = reason;
+                Url = url;
                 Invalidate();
                 NavigateError?.Invoke(this, new WebBrowserNavigateErrorEventArgs(url, status, reason));
                 return;
             }
             Text = Regex.Replace(Regex.Replace(page, "<(script|style)[^>]*>.*?</\\1>|<[^>]*>", " ", RegexOptions.Singleline), "[ \\t]*\\n\\s*", "\n").Trim();
+            Url = url;
             Invalidate();
             Uri uri = new Uri(url);
             Navigated?.Invoke(this, new WebBrowserNavigatedEventArgs(uri));

@@ -23,7 +23,7 @@ namespace WUL.Forms
         public static IntPtr SendMessage(HandleRef hWnd, int msg, IntPtr wParam, IntPtr lParam)
         {
             IntPtr handle = hWnd.Handle;
-            if (handle == IntPtr.Zero || (Control.FromHandle(handle) == null && NativeWindow.FromHandle(handle) == null))
+            if (handle == IntPtr.Zero || NativeWindow.FromHandle(handle) == null)
             {
                 return IntPtr.Zero;
             }
