@@ -196,7 +196,7 @@ namespace Syromex.UpgradeWrap.Tasks
 					{
 						var proc = System.Diagnostics.Process.GetProcessById(dwProcessId);
 
-						if (proc != null)
+						if (proc != null && !proc.HasExited)
 						{
 							i--;
 							Sleep(100);
