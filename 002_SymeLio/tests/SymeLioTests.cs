@@ -95,6 +95,8 @@ namespace SymeLio.Tests
 
         void Ui(Action a) => form.Invoke((MethodInvoker)(() => a()));
 
+        T OnUi<T>(Func<T> f) => (T)form.Invoke(f);
+
         /// <summary>The page calls window.external.WSClientFunction.</summary>
         void Page(string action, object param = null) =>
             Ui(() => ((JsCallManager)Web.ObjectForScripting).WSClientFunction(JsonConvert.SerializeObject(new { action, session_id = "s1", operationName = "op", @params = param }), "DEV"));
@@ -116,6 +118,11 @@ namespace SymeLio.Tests
             {
                 Ui(() => Application.Exit());
                 ui.Join(5000);
+            }
+            foreach (var log in Trace.Listeners.OfType<TextWriterTraceListener>().ToList())
+            {
+                Trace.Listeners.Remove(log);
+                log.Close();
             }
         }
 
@@ -148,12 +155,12 @@ namespace SymeLio.Tests
             finally { FeedBackConst.apiFeedbackHtml5URL = good; }
             var error = Get<GPanel>(form, "pnlError");
             Wait(() => error.Visible);
-            Assert.False(Web.Visible || Get<GPanel>(form, "pnlLoading").Visible);
+            Assert.False(OnUi(() => Web.Visible || Get<GPanel>(form, "pnlLoading").Visible));
             Assert.Equal("Ricarica", Get<GButton>(form, "btnReload").Text);
 
             Ui(() => { Get<FeedbackParams>(form, "m_FeedbackParams").baseUrl = good; Get<GButton>(form, "btnReload").PerformClick(); });
             Wait(() => Web.Visible);
-            Assert.False(error.Visible);
+            Assert.False(OnUi(() => error.Visible));
             Assert.Contains("Feedback", Web.Text);
         }
 
