@@ -181,6 +181,7 @@ namespace SyromexUpgradeWrap.Tests
             Assert.Null(UpgradeInterface.ForcedUpdate(Backup, Install("backup")));
 
             IDownloadInstallTask task = UpgradeInterface.ForcedUpdate(Repair, Install("repair"));
+            Assert.False(UpgradeInterface.ShowUpdateForm(IntPtr.Zero, new Dictionary<string, string>()));
 
             Assert.True(task.WaitComplete(), task.ErrorText);
             Assert.Equal("installed repair", Installed.Trim());
