@@ -80,7 +80,6 @@ namespace Example
                 if (lines[0].StartsWith("pid="))
                 {
                     Thread.Sleep(2000);
-                    Console.WriteLine("update form again, while the updater runs: " + UpgradeInterface.ShowUpdateForm(IntPtr.Zero, new Dictionary<string, string>()) + ", updaters running: " + Process.GetProcessesByName("SharpUpgrade").Length);
                     Process.GetProcessById(int.Parse(lines[0].Substring(4))).Kill();
                 }
                 Console.Write(File.ReadAllText(installed));
