@@ -87,11 +87,10 @@ namespace WUL.Ctrls
             Invalidate(true);
         }
 
-        /// <summary>The window rectangle around a client rectangle, in client coordinates.</summary>
+        /// <summary>The client rectangle grown by the frame: (0, 0, 400, 600) gives (0, 0, 402, 630) with 1-pixel borders and a 30-pixel caption.</summary>
         public Rectangle ClientToWindow(Rectangle client)
         {
-            int frameX = Width - ClientSize.Width, frameY = Height - ClientSize.Height;
-            return new Rectangle(client.X - frameX / 2, client.Y - (frameY - frameX / 2), client.Width + frameX, client.Height + frameY);
+            return new Rectangle(client.Location, client.Size + (Size - ClientSize));
         }
 
         /// <summary>BeginInvoke that does nothing once the window is gone.</summary>
