@@ -28,7 +28,17 @@ namespace WUL.Forms
                 return IntPtr.Zero;
             }
             object[] args = { Message.Create(handle, msg, wParam, lParam) };
-            xplatSend.Invoke(null, args);
+            Control target = null;
+            try { target = Control.FromHandle(handle); } catch (InvalidCastException) { } // a window that is no Control
+            // Mono only posts a message sent from another thread; Win32 waits for the window to handle it.
+            if (target != null && target.InvokeRequired)
+            {
+                target.Invoke((MethodInvoker)(() => xplatSend.Invoke(null, args)));
+            }
+            else
+            {
+                xplatSend.Invoke(null, args);
+            }
             return ((Message)args[0]).Result;
         }
 
