@@ -259,8 +259,8 @@ namespace SymeLio.Tests
             mgr.SubmitTicketData(mgr.CreateTicket("Crash", "It crashes", "a@b.c"), (s, e) => { ok = ((SubmitTicketEventArgs)e).Success; got.Set(); });
             Assert.True(got.WaitOne(10000));
             Assert.True(ok);
-            var ticket = Directory.GetFiles(Path.Combine(server.DataDir, "tickets")).Select(f => JObject.Parse(File.ReadAllText(f))).Single(t => (string)t["title"] == "Crash");
-            Assert.Equal((42, "9.1"), ((int)ticket["product_id"], (string)ticket["product_version"]));
+            var ticket = JObject.Parse(File.ReadAllText(Directory.GetFiles(Path.Combine(server.DataDir, "tickets")).OrderBy(File.GetLastWriteTimeUtc).Last()));
+            Assert.Equal(("Crash", 42, "9.1"), ((string)ticket["title"], (int)ticket["product_id"], (string)ticket["product_version"]));
             Assert.True(File.Exists(Path.Combine(OssClient.LocalRoot, "support-attachments", (string)ticket["attachments"][0]["key"])));
 
             typeof(FeedBackMgr).GetField("GetAccess_tokenTime", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(mgr, (long)Environment.TickCount - 7201 * 1000L);
