@@ -1,7 +1,6 @@
 // Stand-in server, Chat area: the chat page that 003_FeedbackOnline hosts (see StubServer.cs).
 using System.IO;
 using System.Net;
-using System.Web;
 
 namespace StubServer
 {
@@ -28,7 +27,7 @@ namespace StubServer
                 Reply(context, 403, "text/plain", "unknown bot");
                 return true;
             }
-            var e = (System.Func<string, string>)(k => HttpUtility.HtmlEncode(q[k] ?? ""));
+            var e = (System.Func<string, string>)(k => WebUtility.HtmlEncode(q[k] ?? ""));
             Reply(context, 200, "text/html; charset=utf-8",
                 "<html><head><title>Chat</title></head><body class=\"" + e("theme") + "\"><h3>Customer Service</h3>"
                 + "<p>Hello " + e("user_name") + " (" + e("email") + "), how can we help?</p>"
