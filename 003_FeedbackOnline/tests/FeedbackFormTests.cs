@@ -28,12 +28,20 @@ namespace FeedbackOnline.Tests
         }
     }
 
-    /// <summary>Runs FeedbackForm as Program.Main does, on its own UI thread, against the stand-in chat page.</summary>
-    public class FeedbackFormTests : IDisposable
+    /// <summary>The stand-in chat page on a free loopback port, stopped after the tests.</summary>
+    public class ChatServer : IDisposable
     {
-        static readonly StubServer.Server server = StubServer.Server.Start();
-        static readonly string chatLog = Path.Combine(server.DataDir, "chat.txt");
+        public readonly StubServer.Server Server = StubServer.Server.Start();
+
+        public void Dispose() => Server.Dispose();
+    }
+
+    /// <summary>Runs FeedbackForm as Program.Main does, on its own UI thread, against the stand-in chat page.</summary>
+    public class FeedbackFormTests : IDisposable, IClassFixture<ChatServer>
+    {
         static readonly Lines trace = new Lines();
+        readonly StubServer.Server server;
+        readonly string chatLog;
         FeedbackForm form;
         MainApp app;
         Thread ui;
@@ -50,7 +58,14 @@ namespace FeedbackOnline.Tests
             Trace.Listeners.Add(trace);
         }
 
-        /// <summary>Mono reads the configuration once and keeps it: the kept copy gets the setting.</summary>
+        public FeedbackFormTests(ChatServer chat)
+        {
+            server = chat.Server;
+            chatLog = Path.Combine(server.DataDir, "chat.txt");
+        }
+
+        /// <summary>The test host's configuration gets the program's setting. Mono reads it once and keeps it (its
+        /// RefreshSection does nothing), so the kept copy is changed.</summary>
         static void SetChatUrl(string url)
         {
             var system = typeof(ConfigurationManager).GetField("configSystem", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
@@ -64,14 +79,21 @@ namespace FeedbackOnline.Tests
             SetChatUrl(server.BaseUrl + "/crm-chatbot/?botkey=t");
             Exception error = null;
             ui = new Thread(() =>
-            { try {
-                app = new MainApp();
-                app.CreateHandle(new CreateParams { Caption = "main app" });
-                SkinEngine.ChangeSkin("Light");
-                form = new FeedbackForm(args.Concat(new[] { "/msgHanle", app.Handle.ToString() }).ToArray());
-                Application.Run(form);
-                app.DestroyHandle();
-            } catch (Exception e) { error = e; } });
+            {
+                try
+                {
+                    app = new MainApp();
+                    app.CreateHandle(new CreateParams { Caption = "main app" });
+                    SkinEngine.ChangeSkin("Light");
+                    form = new FeedbackForm(args.Concat(new[] { "/msgHanle", app.Handle.ToString() }).ToArray());
+                    Application.Run(form);
+                    app.DestroyHandle();
+                }
+                catch (Exception e)
+                {
+                    error = e;
+                }
+            });
             ui.SetApartmentState(ApartmentState.STA);
             ui.Start();
             // Shown: the window has sent its handle to the main application.
@@ -93,7 +115,7 @@ namespace FeedbackOnline.Tests
 
         void Send(int msg, int wParam = 0) => Win32NativeMethods.SendMessage(new HandleRef(null, app.Chat), msg, new IntPtr(wParam), IntPtr.Zero);
 
-        static string[] Requests() => File.Exists(chatLog) ? File.ReadAllLines(chatLog) : new string[0];
+        string[] Requests() => File.Exists(chatLog) ? File.ReadAllLines(chatLog) : new string[0];
 
         static void Until(Func<bool> done)
         {
@@ -114,8 +136,7 @@ namespace FeedbackOnline.Tests
             Start("/userName", "Ann", "/uid", "u1", "/pid", "7");
             Assert.Equal(form.Handle, app.Chat);
             var area = Screen.GetWorkingArea(form);
-            Assert.InRange(area.Right - form.Right, -8, 8);
-            Assert.InRange(area.Bottom - form.Bottom, -8, 8);
+            Assert.Equal(new Point(area.Right, area.Bottom), new Point(form.Right, form.Bottom));
             Until(() => Requests().Any(r => r.Contains("user_name=Ann") && r.Contains("uid=u1") && r.EndsWith("langId=1")));
         }
 
@@ -162,7 +183,7 @@ namespace FeedbackOnline.Tests
             int before = Requests().Length;
             Send(FeedbackConst.Fb_Show_Feedback_Handle);
             Until(() => form.Visible && Requests().Length == before + 1);
-            Assert.InRange(SystemInformation.WorkingArea.Right - form.Right, -8, 8);
+            Assert.Equal(new Point(SystemInformation.WorkingArea.Right, SystemInformation.WorkingArea.Bottom), new Point(form.Right, form.Bottom));
             var cfg = Path.Combine(Path.GetTempPath(), "4242.cfg");
             File.WriteAllText(cfg, "/userName Bo /email bo@example.org /clientSign s9 /uid u5 /pid 9 /theme dark");
             Send(FeedbackConst.Fb_Reset_Feedback_Handle, 4242);
