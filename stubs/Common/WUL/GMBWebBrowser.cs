@@ -97,6 +97,8 @@ namespace WUL.Ctrls
         {
             SetStyle(ControlStyles.ResizeRedraw | ControlStyles.OptimizedDoubleBuffer, true);
             BackColor = Color.White;
+            // A page is drawn in its own colours, not the host window's.
+            ForeColor = Color.Black;
         }
 
         public void Navigate(string url)
