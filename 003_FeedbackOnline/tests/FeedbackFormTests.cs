@@ -196,12 +196,14 @@ namespace FeedbackOnline.Tests
         [Fact]
         public void MainProcessWatch_ClosesSoonAfterProcessEnds()
         {
-            var main = Process.Start("sleep", "30");
-            Start("/procId", main.Id.ToString());
+            // As in real use, the main application is no child of this process: a shell starts and reaps it.
+            var shell = Process.Start(new ProcessStartInfo("sh", "-c \"sleep 30 >/dev/null & echo $!; wait\"") { RedirectStandardOutput = true, UseShellExecute = false });
+            string main = shell.StandardOutput.ReadLine();
+            Start("/procId", main);
             Thread.Sleep(1500);
             Assert.False(form.IsDisposed);
-            main.Kill();
-            main.WaitForExit();
+            Process.Start("kill", main).WaitForExit();
+            shell.WaitForExit();
             var watch = Stopwatch.StartNew();
             Until(() => form.IsDisposed);
             Assert.True(watch.ElapsedMilliseconds < 2500);
