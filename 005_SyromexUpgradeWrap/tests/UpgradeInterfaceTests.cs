@@ -223,7 +223,9 @@ namespace SyromexUpgradeWrap.Tests
         [Fact]
         public void AdminStartProgram_ThroughTheServiceElseDirectly()
         {
-            Assert.True(UpgradeInterface.AdminStartProgram(Package, Install("service")) > 0);
+            int viaService = UpgradeInterface.AdminStartProgram(Package, Install("service"));
+            Assert.True(viaService > 0);
+            Process.GetProcessById(viaService).WaitForExit();
             service.Dispose();
             int direct = UpgradeInterface.AdminStartProgram(Package, Install("direct"));
 
