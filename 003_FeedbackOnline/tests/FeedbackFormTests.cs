@@ -53,9 +53,16 @@ namespace FeedbackOnline.Tests
             public override void WriteLine(string s) { All.Enqueue(s); }
         }
 
+        static readonly string opened = Path.Combine(Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"))).FullName, "xdg-open");
+
+        /// <summary>First on PATH, an xdg-open that notes each URL it is handed in xdg-open.urls.</summary>
         static FeedbackFormTests()
         {
             Trace.Listeners.Add(trace);
+            File.WriteAllText(opened, "#!/bin/sh\necho \"$1\" >> \"$0.urls\"\n");
+            Process.Start("chmod", "+x " + opened).WaitForExit();
+            Environment.SetEnvironmentVariable("PATH", Path.GetDirectoryName(opened) + ":" + Environment.GetEnvironmentVariable("PATH"));
+            opened += ".urls";
         }
 
         public FeedbackFormTests(ChatServer chat)
@@ -116,6 +123,8 @@ namespace FeedbackOnline.Tests
         void Send(int msg, int wParam = 0) => Win32NativeMethods.SendMessage(new HandleRef(null, app.Chat), msg, new IntPtr(wParam), IntPtr.Zero);
 
         string[] Requests() => File.Exists(chatLog) ? File.ReadAllLines(chatLog) : new string[0];
+
+        static bool Opened(string url) => File.Exists(opened) && File.ReadAllLines(opened).Contains(url);
 
         static void Until(Func<bool> done)
         {
@@ -216,7 +225,7 @@ namespace FeedbackOnline.Tests
             var request = new WebBrowserNewWindow2EventArgs("example.org/help");
             Web.OnNewWindow2(request);
             Assert.True(request.Cancel);
-            Until(() => trace.All.Any(l => l.EndsWith("OpenUrl: http://example.org/help")));
+            Until(() => Opened("http://example.org/help"));
         }
 
         [Fact]
@@ -267,10 +276,9 @@ namespace FeedbackOnline.Tests
         public void OpenUrl_EmptyIsFalse_SchemeAddedOnlyWhenMissing()
         {
             Assert.False(FeedbackForm.OpenUrl(""));
-            FeedbackForm.OpenUrl("ftp://example.org/a");
-            FeedbackForm.OpenUrl("example.org/b");
-            Assert.Contains(trace.All, l => l.EndsWith("OpenUrl: ftp://example.org/a"));
-            Assert.Contains(trace.All, l => l.EndsWith("OpenUrl: http://example.org/b"));
+            Assert.True(FeedbackForm.OpenUrl("ftp://example.org/a"));
+            Assert.True(FeedbackForm.OpenUrl("example.org/b"));
+            Until(() => Opened("ftp://example.org/a") && Opened("http://example.org/b"));
         }
     }
 }

@@ -12,7 +12,10 @@ namespace WMM.Common
             Loger.WriteLine("OpenUrl: " + url);
             try
             {
-                Process.Start(new ProcessStartInfo(url) { UseShellExecute = true });
+                if (Environment.OSVersion.Platform == PlatformID.Unix)
+                    Process.Start(new ProcessStartInfo("xdg-open", "\"" + url + "\"") { UseShellExecute = false });
+                else
+                    Process.Start(new ProcessStartInfo(url) { UseShellExecute = true });
                 return true;
             }
             catch (Exception ex)
