@@ -352,7 +352,7 @@ namespace SymeLio
             {
                 return;
             }
-            bool bResult = true;
+            bool bResult = false;
             AsyncTask task = new AsyncTask((AsyncTask Sender, object obj) =>
             {
                 //one request

@@ -415,7 +415,7 @@ namespace SymeLio
             // "params" is absent.
             JObject serverObj = JObject.Parse(actionArgs.Json);
             JToken serverParams = serverObj["params"];
-            if (serverParams != null)
+            if (serverParams != null && serverParams.Type != JTokenType.Null)
             {
                 string url = serverParams["url"].ToString();
                 CommonFunction.CommonFunction.OpenUrl(url, false);
@@ -431,7 +431,7 @@ namespace SymeLio
             ActionEventArgs actionArgs = e as ActionEventArgs;
             JObject serverObj = JObject.Parse(actionArgs.Json);
             JToken serverParams = serverObj["params"];
-            if (serverParams != null)
+            if (serverParams != null && serverParams.Type != JTokenType.Null)
             {
                 string relateId = serverParams["relate_id"].ToString();
 

@@ -51,6 +51,18 @@ namespace SymeLio.Tests
             public override void WriteLine(string s) { trace.Enqueue(s); }
         }
 
+        static readonly string opened = Opener();
+
+        /// <summary>Puts first on PATH an xdg-open that notes each URL it is handed in the file returned.</summary>
+        static string Opener()
+        {
+            string script = Path.Combine(Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"))).FullName, "xdg-open");
+            File.WriteAllText(script, "#!/bin/sh\necho \"$1\" >> \"$0.urls\"\n");
+            Process.Start("chmod", "+x " + script).WaitForExit();
+            Environment.SetEnvironmentVariable("PATH", Path.GetDirectoryName(script) + ":" + Environment.GetEnvironmentVariable("PATH"));
+            return script + ".urls";
+        }
+
         static StubServer.Server StartServer()
         {
             var s = StubServer.Server.Start();
@@ -178,8 +190,12 @@ namespace SymeLio.Tests
             Page("WS_APP_READY");
             Assert.False(Get<GPanel>(form, "pnlLoading").Visible);
             Page("WS_APP_OPEN_URL", new { url = "http://example.org/help" });
-            Assert.Contains(trace, l => l.Contains("OpenUrl: http://example.org/help"));
+            Wait(() => File.Exists(opened) && File.ReadAllText(opened) == "http://example.org/help\n");
             Assert.Equal(3, Web.Document.Invoked.Count);
+            int opens = trace.Count(l => l.Contains("OpenUrl"));
+            Page("WS_APP_OPEN_URL");
+            Assert.Equal(4, Web.Document.Invoked.Count);
+            Assert.Equal(opens, trace.Count(l => l.Contains("OpenUrl")));
 
             Page("WS_APP_CLOSE_WINDOW");
             Assert.True(Ended(3000));
@@ -230,7 +246,7 @@ namespace SymeLio.Tests
         }
 
         [Fact]
-        public void FeedBackMgr_InitLoadsFormAndCredentials_TicketGoesUpWithItsAttachment()
+        public void FeedBackMgr_InitLoadsFormAndCredentials_TicketGoesUpWithItsAttachment_NoLogsFails()
         {
             Program.lang = "JPN"; Program.pid = 42; Program.version = "9.1"; Program.clientSign = "DEV";
             Program.appKey = "demo-app-key"; Program.secrect = "demo-app-secret";
@@ -262,6 +278,12 @@ namespace SymeLio.Tests
             var ticket = JObject.Parse(File.ReadAllText(Directory.GetFiles(Path.Combine(server.DataDir, "tickets")).OrderBy(File.GetLastWriteTimeUtc).Last()));
             Assert.Equal(("Crash", 42, "9.1"), ((string)ticket["title"], (int)ticket["product_id"], (string)ticket["product_version"]));
             Assert.True(File.Exists(Path.Combine(OssClient.LocalRoot, "support-attachments", (string)ticket["attachments"][0]["key"])));
+
+            mgr.AttachmentPath = Directory.CreateDirectory(Path.Combine(server.DataDir, "nologs")).FullName;
+            got.Reset();
+            mgr.SubmitTicketData(mgr.CreateTicket("Crash", "No logs", "a@b.c"), (s, e) => { ok = ((SubmitTicketEventArgs)e).Success; got.Set(); });
+            Assert.True(got.WaitOne(10000));
+            Assert.False(ok);
 
             typeof(FeedBackMgr).GetField("GetAccess_tokenTime", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(mgr, (long)Environment.TickCount - 7201 * 1000L);
             Assert.False(mgr.ChekAccessTockenValid());
