@@ -148,15 +148,21 @@ namespace SyromexUpgradeWrap.Tests
         }
 
         [Fact]
-        public void DownloadInstall_DownloadsChecksAndInstalls()
+        public void DownloadInstall_DownloadsChecksAndInstalls_SeveralAtOnce()
         {
+            const string Transfer = "com.syromex.drfonewin.transfer";
             InitAndQuery();
+            server.PublishModule(Transfer, "1.1.0", 0, Package);
+            Assert.True(UpgradeInterface.OnQueryUpgrade(new Dictionary<string, string> { { Backup, "2.0.0" }, { Repair, "2.9.1" }, { Transfer, "1.0.0" } }));
 
-            IDownloadInstallTask task = UpgradeInterface.DownloadInstall(Backup, Install("backup"));
+            var tasks = new[] { Backup, Repair, Transfer }.Select(m => UpgradeInterface.DownloadInstall(m, Install(m))).ToList();
 
-            Assert.True(task.WaitComplete(), task.ErrorText);
-            Assert.Equal(TaskCompletedStatus.Success, task.CompletedStatus);
-            Assert.Equal("installed backup", Installed.Trim());
+            foreach (var task in tasks)
+            {
+                Assert.True(task.WaitComplete(), task.ErrorText);
+                Assert.Equal(TaskCompletedStatus.Success, task.CompletedStatus);
+            }
+            Assert.Equal(new[] { Backup, Repair, Transfer }, File.ReadAllLines(marker).Select(l => l.Substring("installed ".Length)).OrderBy(l => l));
             Assert.Contains("\"LocadPath\"", File.ReadAllText(Path.Combine(AppPath, "UpgradeParams.cfg")));
         }
 

@@ -9,8 +9,5 @@ namespace Syromex.UpgradeWrap
 		public string pid;
 		public string version;
 		public string is_force;
-		public string url;
-		public string md5;
-		public long size;
 	}
 }

@@ -14,7 +14,6 @@ namespace Syromex.UpgradeWrap
 		public string download_url;
 		public string md5;
 		public long size;
-		public string description;
 		public string pid;
 		public string installArguments;
 		public bool isInstalled;

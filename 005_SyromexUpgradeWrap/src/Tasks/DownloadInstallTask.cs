@@ -11,28 +11,20 @@ namespace Syromex.UpgradeWrap.Tasks
 	/// </summary>
 	class DownloadInstallTask : AsyncTask, IDownloadInstallTask
 	{
-		protected readonly string appId;
-		protected readonly string language;
-		protected readonly string sku;
 		protected readonly string moduleId;
 		protected readonly string installArguments;
 		protected readonly string portPath;
 		protected readonly int requestTimeOutSec;
 		protected readonly int downloadTimeOutSec;
-		protected readonly bool debug;
 		protected ModuleUpgradeInfo info;
 
 		public DownloadInstallTask(string appId, string language, string sku, string moduleId, string installArguments, string portPath, int requestTimeOutSec, int downloadTimeOutSec, bool debug)
 		{
-			this.appId = appId;
-			this.language = language;
-			this.sku = sku;
 			this.moduleId = moduleId;
 			this.installArguments = installArguments;
 			this.portPath = portPath;
 			this.requestTimeOutSec = requestTimeOutSec;
 			this.downloadTimeOutSec = downloadTimeOutSec;
-			this.debug = debug;
 		}
 
 		public bool WaitComplete()
@@ -72,10 +64,7 @@ namespace Syromex.UpgradeWrap.Tasks
 				module_id = info.module_id,
 				pid = info.pid,
 				version = info.module_version_name,
-				is_force = info.force_upgrade != 0 ? "1" : "0",
-				url = info.download_url,
-				md5 = info.md5,
-				size = info.size
+				is_force = info.force_upgrade != 0 ? "1" : "0"
 			});
 			string cfgPath = Path.Combine(RecordFileHelper.AppIdPath, "UpgradeParams.cfg");
 			lock (UpgradeWasHelpers.DownloadParamsDict)
@@ -84,14 +73,15 @@ namespace Syromex.UpgradeWrap.Tasks
 				UpgradeWasHelpers.ReadUpgradeParamsJson(cfgPath);
 				UpgradeWasHelpers.DownloadParamsDict[info.module_id] = new DownloadParams { Version = info.current_version, Path = checkPath, LocadPath = packagePath };
 				UpgradeWasHelpers.WriteUpgradeParamsJson(cfgPath);
-			}
 
-			var install = new InstallTask(portPath, packageDir, new Dictionary<string, ModuleUpgradeInfo> { { info.module_id, info } });
-			if (!ExecuteTask(install))
-			{
-				return false;
+				// Downloads run side by side; installs, which read the shared files, one at a time.
+				var install = new InstallTask(portPath, packageDir, new Dictionary<string, ModuleUpgradeInfo> { { info.module_id, info } });
+				if (!ExecuteTask(install))
+				{
+					return false;
+				}
+				OnInstalled();
 			}
-			OnInstalled();
 			return base.OnWork(workUserState);
 		}
 
