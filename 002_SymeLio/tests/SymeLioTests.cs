@@ -51,24 +51,13 @@ namespace SymeLio.Tests
             public override void WriteLine(string s) { trace.Enqueue(s); }
         }
 
-        static readonly string opened = Opener();
-
-        /// <summary>Puts first on PATH an xdg-open that notes each URL it is handed in the file returned.</summary>
-        static string Opener()
-        {
-            string script = Path.Combine(Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"))).FullName, "xdg-open");
-            File.WriteAllText(script, "#!/bin/sh\necho \"$1\" >> \"$0.urls\"\n");
-            Process.Start("chmod", "+x " + script).WaitForExit();
-            Environment.SetEnvironmentVariable("PATH", Path.GetDirectoryName(script) + ":" + Environment.GetEnvironmentVariable("PATH"));
-            return script + ".urls";
-        }
-
         static StubServer.Server StartServer()
         {
             var s = StubServer.Server.Start();
             CommonFunction.CommonFunction.FeedbackServer = s.BaseUrl;
             OssClient.LocalRoot = Path.Combine(s.DataDir, "oss");
             Trace.Listeners.Add(new Lines());
+            _ = Opener.Urls;
             return s;
         }
 
@@ -190,7 +179,7 @@ namespace SymeLio.Tests
             Page("WS_APP_READY");
             Assert.False(Get<GPanel>(form, "pnlLoading").Visible);
             Page("WS_APP_OPEN_URL", new { url = "http://example.org/help" });
-            Wait(() => File.Exists(opened) && File.ReadAllText(opened) == "http://example.org/help\n");
+            Wait(() => File.Exists(Opener.Urls) && File.ReadAllText(Opener.Urls) == "http://example.org/help\n");
             Assert.Equal(3, Web.Document.Invoked.Count);
             int opens = trace.Count(l => l.Contains("OpenUrl"));
             Page("WS_APP_OPEN_URL");

@@ -9,6 +9,7 @@ using System.Runtime.InteropServices;
 using System.Threading;
 using System.Windows.Forms;
 using FeedbackOnline;
+using SymeLio.Tests;
 using WUL.Ctrls;
 using WUL.Engine;
 using WUL.Forms;
@@ -53,16 +54,10 @@ namespace FeedbackOnline.Tests
             public override void WriteLine(string s) { All.Enqueue(s); }
         }
 
-        static readonly string opened = Path.Combine(Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"))).FullName, "xdg-open");
-
-        /// <summary>First on PATH, an xdg-open that notes each URL it is handed in xdg-open.urls.</summary>
         static FeedbackFormTests()
         {
             Trace.Listeners.Add(trace);
-            File.WriteAllText(opened, "#!/bin/sh\necho \"$1\" >> \"$0.urls\"\n");
-            Process.Start("chmod", "+x " + opened).WaitForExit();
-            Environment.SetEnvironmentVariable("PATH", Path.GetDirectoryName(opened) + ":" + Environment.GetEnvironmentVariable("PATH"));
-            opened += ".urls";
+            _ = Opener.Urls;
         }
 
         public FeedbackFormTests(ChatServer chat)
@@ -123,8 +118,6 @@ namespace FeedbackOnline.Tests
         void Send(int msg, int wParam = 0) => Win32NativeMethods.SendMessage(new HandleRef(null, app.Chat), msg, new IntPtr(wParam), IntPtr.Zero);
 
         string[] Requests() => File.Exists(chatLog) ? File.ReadAllLines(chatLog) : new string[0];
-
-        static bool Opened(string url) => File.Exists(opened) && File.ReadAllLines(opened).Contains(url);
 
         static void Until(Func<bool> done)
         {
@@ -225,7 +218,7 @@ namespace FeedbackOnline.Tests
             var request = new WebBrowserNewWindow2EventArgs("example.org/help");
             Web.OnNewWindow2(request);
             Assert.True(request.Cancel);
-            Until(() => Opened("http://example.org/help"));
+            Until(() => Opener.Got("http://example.org/help"));
         }
 
         [Fact]
@@ -278,7 +271,7 @@ namespace FeedbackOnline.Tests
             Assert.False(FeedbackForm.OpenUrl(""));
             Assert.True(FeedbackForm.OpenUrl("ftp://example.org/a"));
             Assert.True(FeedbackForm.OpenUrl("example.org/b"));
-            Until(() => Opened("ftp://example.org/a") && Opened("http://example.org/b"));
+            Until(() => Opener.Got("ftp://example.org/a") && Opener.Got("http://example.org/b"));
         }
     }
 }
