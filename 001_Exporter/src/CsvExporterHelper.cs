@@ -66,12 +66,13 @@ namespace Exporter
                     }
                 }
                 // Encoding.UTF8 writes a byte order mark, which lets spreadsheet programs detect
-                // UTF-8. Any error is only traced, so the caller gets no sign of failure.
+                // UTF-8. Any error is traced and passed on to the caller.
                 File.WriteAllText(csvFullName, strBuilder.ToString(),Encoding.UTF8);
             }
             catch (Exception ex)
             {
                 Trace.WriteLine("[GenerateCsv]:" + ex.ToString());
+                throw;
             }            
         }
 
@@ -111,6 +112,7 @@ namespace Exporter
             catch (Exception ex)
             {
                 Trace.WriteLine("[GenerateCsv]:" + ex.ToString());
+                throw;
             }
         }
     }

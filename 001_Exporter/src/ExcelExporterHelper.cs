@@ -51,6 +51,7 @@ namespace Exporter
             catch(System.Exception ex)
             {
                 Trace.WriteLine("[GenerateExcel]:"+ex.ToString());
+                throw;
             }
            
         }
@@ -86,8 +87,9 @@ namespace Exporter
             catch (System.Exception ex)
             {
                 Trace.WriteLine("[DataTable2Excel]:" + ex.ToString());
+                throw;
             }
-            // Errors are only traced. Whatever the stream holds is returned, which may be empty.
+            // Errors are traced and passed on, so only a whole workbook is returned.
             return ms.ToArray();
         }
 
@@ -129,6 +131,7 @@ namespace Exporter
             catch (System.Exception ex)
             {
                 Trace.WriteLine("[DataWrite2Sheet]:" + ex.ToString());
+                throw;
             }
         }
     }

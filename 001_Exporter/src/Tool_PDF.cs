@@ -148,6 +148,7 @@ namespace Exporter
             catch (Exception e)
             {
                 Trace.WriteLine("<GeneratePDFHelper InitDocument Error:" + e);
+                throw;
             }
         }
 
@@ -233,7 +234,7 @@ namespace Exporter
                 if(!string.IsNullOrEmpty(sender) && !message.IsRight)
                 {
                     var senderSelector = new FontSelector();
-                    senderSelector.AddFont(FontFactory.GetFont(FontFactory.HELVETICA, 20, Font.BOLD, BaseColor.Black));
+                    senderSelector.AddFont(FontFactory.GetFont(FontFactory.HELVETICA, fontSize, Font.NORMAL, BaseColor.Black));
                     senderSelector.AddFont(FontFactory.GetFont("C:\\Windows\\Fonts\\seguisym.ttf", BaseFont.IDENTITY_H, BaseFont.NOT_EMBEDDED, fontSize, Font.NORMAL, BaseColor.Black));
                     senderSelector.AddFont(FontFactory.GetFont("C:\\Windows\\Fonts\\cambria.ttc", BaseFont.IDENTITY_H, BaseFont.NOT_EMBEDDED, fontSize, Font.NORMAL, BaseColor.Black));
                     senderSelector.AddFont(FontFactory.GetFont("C:\\Windows\\Fonts\\georgia.ttf", BaseFont.IDENTITY_H, BaseFont.NOT_EMBEDDED, fontSize, Font.NORMAL, BaseColor.Black));
@@ -270,6 +271,7 @@ namespace Exporter
             PdfReader pdfReader = null;
             string temppdf = Path.Combine(Path.GetDirectoryName(fileFullPath),Path.GetFileNameWithoutExtension(fileFullPath) + "_temp.pdf");
             PdfStamper pdfStamper = null;
+            bool stamped = false;
 
             try
             {
@@ -306,6 +308,7 @@ namespace Exporter
                          }
                     }
                 }
+                stamped = true;
                 return true;
             }
             catch (Exception ex)
@@ -319,8 +322,8 @@ namespace Exporter
                 if (pdfReader != null)
                     pdfReader.Close();
                 // The swap runs after both handles are closed, because the original file cannot be
-                // deleted while the reader holds it open.
-                if (File.Exists(fileFullPath) && File.Exists(temppdf))
+                // deleted while the reader holds it open. A failed stamping leaves the original.
+                if (stamped && File.Exists(fileFullPath) && File.Exists(temppdf))
                 {
                     File.Delete(fileFullPath);                    
                     File.Move(temppdf, fileFullPath);

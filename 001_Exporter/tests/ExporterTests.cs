@@ -65,6 +65,12 @@ namespace Exporter.Tests
             File.WriteAllText(xls, "old");
             ExcelExporterHelper.Instance.GenerateExcel(Table(1), xls);
             Assert.Equal("old", File.ReadAllText(xls));
+            // A cell past the .xls text limit fails the export: no half-written workbook is left.
+            var big = Table(1);
+            big.Rows.Add("long", new string('x', 40000));
+            var broken = Path.Combine(dir, "b.xls");
+            Assert.ThrowsAny<Exception>(() => ExcelExporterHelper.Instance.GenerateExcel(big, broken));
+            Assert.False(File.Exists(broken));
         }
 
         [Fact]
@@ -115,6 +121,8 @@ namespace Exporter.Tests
                 Assert.Contains(text, page);
             Assert.Contains("0.94118 0.94118 0.94118 rg", page); // grey received bubble
             Assert.Contains("0.82353 0.96471 0.79608 rg", page); // green sent bubble
+            Directory.CreateDirectory(Path.Combine(dir, "busy.pdf"));
+            Assert.ThrowsAny<Exception>(() => PDFExporterHelper.Instance.StartGeneratePDF(dir, "busy", "T", "H", "F"));
         }
 
         [Fact]
@@ -128,6 +136,16 @@ namespace Exporter.Tests
             var reader = new PdfReader(file);
             Assert.Contains(" Do", Page(reader));
             reader.Close();
+            // A PDF the stamper refuses (locked by an owner password) stays as it was.
+            using (var locked = new MemoryStream())
+            {
+                PdfEncryptor.Encrypt(new PdfReader(File.ReadAllBytes(file)), locked, null, Encoding.ASCII.GetBytes("owner"), 0, true);
+                File.Delete(file);
+                File.WriteAllBytes(file, locked.ToArray());
+            }
+            var before = File.ReadAllBytes(file);
+            Assert.ThrowsAny<Exception>(() => pdf.PDFWatermark(png));
+            Assert.Equal(before, File.ReadAllBytes(file));
             File.Delete(file);
             Assert.False(pdf.PDFWatermark(png));
         }
