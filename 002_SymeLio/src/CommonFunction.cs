@@ -69,8 +69,9 @@ namespace CommonFunction
         }
 
         /// <summary>
-        /// Copies every file and folder of srcDir into destDir. The source is listed before the
-        /// copy, and destDir itself is skipped, so destDir may lie inside srcDir.
+        /// Copies every file and folder of srcDir into destDir, which is made even for an empty
+        /// source. The source is listed before the copy, and destDir itself is skipped, so destDir
+        /// may lie inside srcDir.
         /// </summary>
         public static bool CopyDirIntoDestDirectory(string srcDir, string destDir, bool overwrite)
         {
@@ -80,6 +81,7 @@ namespace CommonFunction
                 string dest = Path.GetFullPath(destDir).TrimEnd(Path.DirectorySeparatorChar);
                 List<string> files = Directory.GetFiles(src, "*", SearchOption.AllDirectories)
                     .Where(f => !f.StartsWith(dest + Path.DirectorySeparatorChar, StringComparison.Ordinal)).ToList();
+                Directory.CreateDirectory(dest);
                 foreach (string file in files)
                 {
                     string target = dest + file.Substring(src.Length);

@@ -59,9 +59,9 @@ namespace SymeLio
                 {
                     return;
                 }
-                // userTokenInfo.data must be non-null here. The validity check returns true for a
-                // null userTokenInfo, but not for a null data.
-                GetUserAccessToken(userTokenInfo.data.access_token);
+                // With no token yet, or an error reply without data, a new token is requested
+                // without a refresh token.
+                GetUserAccessToken(userTokenInfo != null && userTokenInfo.data != null ? userTokenInfo.data.access_token : "");
 
             }, null, 30 * 60 * 1000, 30 * 60 * 1000);
         }
@@ -154,11 +154,11 @@ namespace SymeLio
 
         /// <summary>
         /// Runs the upload on a background task and raises SubmitCompleted from the completion
-        /// callback, passing the result both as a bool and as its string.
+        /// callback, passing the result and the uploaded log address.
         /// </summary>
         public void UploadLogs(FeedbackLogUploaderParams aParams)
         {
-            bool bResult = true;
+            bool bResult = false;
             string log_address = "";
             AsyncTask task = new AsyncTask((AsyncTask Sender, object obj) =>
             {
@@ -181,7 +181,7 @@ namespace SymeLio
 
                 if (SubmitCompleted != null)
                 {
-                    SubmitCompleted(bResult, bResult.ToString());
+                    SubmitCompleted(bResult, log_address);
                 }
             },
             null);
@@ -271,12 +271,12 @@ namespace SymeLio
         /// <returns>true : false</returns>
         public bool ChekAccessTockenValid()
         {
-            if (userTokenInfo == null)
+            if (userTokenInfo == null || userTokenInfo.data == null)
             {
-                return true;
+                return false;
             }
             //今获取的Token有效时间不能仅仅微秒，可能还要减去一个获取Token的时间，统一的算了
-            if((System.Environment.TickCount - GetAccess_tokenTime) > (userTokenInfo.data.expires_in*1000))
+            if(unchecked(System.Environment.TickCount - (int)GetAccess_tokenTime) > (userTokenInfo.data.expires_in*1000))
             {
                 return false;
             }
@@ -357,13 +357,14 @@ namespace SymeLio
             {
                 //one request
                 string AccessToken = this.userTokenInfo.data.access_token;
-                if (this.Attachment)
+                // Without upload credentials or a written zip the ticket goes without attachment.
+                string zipPath = this.Attachment && aliCredentialInfo != null && aliCredentialInfo.data != null ? CreateZipFile() : "";
+                if (File.Exists(zipPath))
                 {
                     //含附件
-                    string zipPath = CreateZipFile();
                     // The attachment metadata is added to the ticket before the upload and does
                     // not depend on whether the upload succeeds.
-                    string skey = Path.Combine(aliCredentialInfo.data.upload_dir, Path.GetFileName(zipPath));
+                    string skey = aliCredentialInfo.data.upload_dir.TrimEnd('/') + "/" + Path.GetFileName(zipPath);
                     FileInfo fileInfo = new FileInfo(zipPath);
                     ticket.AddAttachment(skey, Path.GetFileName(zipPath), fileInfo.Length, "zip", "",
                         aliCredentialInfo.data.region, aliCredentialInfo.data.bucket);

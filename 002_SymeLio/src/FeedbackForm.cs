@@ -83,6 +83,7 @@ namespace SymeLio
         System.Drawing.Point parentFormPosition;
         MsgTranslateWindow msgHandleWindow;
         SubmitState submitState;
+        int uploadsRunning;
 
         private WUL.Ctrls.GPanel pnlLoading;
         /// <summary>
@@ -447,15 +448,22 @@ namespace SymeLio
                     access_key_id = Program.access_key_id
                 };
 
-                // Each submit adds another handler to the shared FeedBackMgr instance. The last
-                // one to finish decides submitState.
-                FeedBackMgr.Instance.SubmitCompleted += (s, args) =>
-                {
-                    // s is the success flag of the upload.
-                    this.submitState = s ? SubmitState.SubmitSuccess : SubmitState.SubmitFailed;
-                };
+                // The form is subscribed once to the shared FeedBackMgr instance, however often the
+                // page submits. The last upload to finish decides submitState.
+                Interlocked.Increment(ref uploadsRunning);
+                FeedBackMgr.Instance.SubmitCompleted -= FeedBackMgr_SubmitCompleted;
+                FeedBackMgr.Instance.SubmitCompleted += FeedBackMgr_SubmitCompleted;
 
                 FeedBackMgr.Instance.UploadLogs(param);
+            }
+        }
+
+        void FeedBackMgr_SubmitCompleted(bool s, string message)
+        {
+            // s is the success flag of the upload.
+            if (Interlocked.Decrement(ref uploadsRunning) == 0)
+            {
+                this.submitState = s ? SubmitState.SubmitSuccess : SubmitState.SubmitFailed;
             }
         }
 
@@ -600,6 +608,7 @@ namespace SymeLio
             {
                 components.Dispose();
             }
+            FeedBackMgr.Instance.SubmitCompleted -= FeedBackMgr_SubmitCompleted;
             base.Dispose(disposing);
         }
 

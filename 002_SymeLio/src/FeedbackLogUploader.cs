@@ -29,6 +29,7 @@ namespace SymeLio
         public string log_url;
         FeedbackLogUploaderParams m_params = null;
         APIResult<FeedbackAliSTSData> sts = null;
+        string m_copyDirPath = null;
 
         /// <summary>
         /// Returns false as soon as any step fails. A failed credential fetch skips the status
@@ -168,7 +169,7 @@ namespace SymeLio
 
 
         /// <summary>
-        /// Always deletes the temporary zip and a sibling "zip" folder afterwards, whether the
+        /// Always deletes the temporary zip and the copied log folder afterwards, whether the
         /// upload worked or not.
         /// </summary>
         private bool UploadLogs()
@@ -204,8 +205,7 @@ namespace SymeLio
             finally
             {
                 CommonFunction.CommonFunction.DeleteFile(zipPath, "");
-                string dirZip = Path.Combine(Path.GetDirectoryName(zipPath), "zip");
-                CommonFunction.CommonFunction.DeleteDirectory(dirZip);
+                CommonFunction.CommonFunction.DeleteDirectory(m_copyDirPath);
             }
 
 
@@ -279,6 +279,7 @@ namespace SymeLio
                 // The random suffix lies between 10000 and 99998. A leftover folder with the same
                 // name is deleted first so old files are not zipped in.
                 string destDirPath = Path.Combine(tempPath, $"zip{new Random().Next(10000, 99999)}");
+                m_copyDirPath = destDirPath;
                 if (Directory.Exists(destDirPath))
                 {
                     CommonFunction.CommonFunction.DeleteDirectory(destDirPath);
@@ -288,8 +289,7 @@ namespace SymeLio
                 if (!bCp)
                 {
                     Loger.WriteLine("CopyDirIntoDestDirectory failed.", LogLevel.Debug);
-                    // The copy folder is left in place on this path, and the caller receives the
-                    // empty string.
+                    // The caller receives the empty string and deletes the copy folder.
                     return zipPath;
                 }
 

@@ -60,9 +60,11 @@ namespace SymeLio
                     if (bDownload)
                     {
                         OssObject obj = client.GetObject(BucketName, skey);
-                        FileStream stream = new FileStream(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString() + ".zip"), FileMode.CreateNew);
-                        StreamHelper.CopyTo(obj.Content, stream);
-                        stream.Close();
+                        using (Stream content = obj.Content)
+                        using (FileStream stream = new FileStream(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString() + ".zip"), FileMode.CreateNew))
+                        {
+                            StreamHelper.CopyTo(content, stream);
+                        }
                     }
                 }
                 catch (Exception)

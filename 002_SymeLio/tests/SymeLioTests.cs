@@ -40,15 +40,23 @@ namespace SymeLio.Tests
         static readonly StubServer.Server server = StartServer();
         static readonly ConcurrentQueue<string> trace = new ConcurrentQueue<string>();
         static readonly string logFile = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Syromex", "dr.fone", "log", "feedback.log");
+        static readonly ManualResetEvent held = new ManualResetEvent(false);
+        static string holdFor;
         const string Keys = "-secrect demo-app-secret -appkey demo-app-key -aki demo-key-id -aks demo-key-secret";
         Thread ui;
         FeedbackForm form;
         Host host;
 
+        /// <summary>Keeps the trace; the log upload of the relate_id in holdFor waits for held before linking it.</summary>
         class Lines : TraceListener
         {
+            public override bool IsThreadSafe => true;
             public override void Write(string s) { }
-            public override void WriteLine(string s) { trace.Enqueue(s); }
+            public override void WriteLine(string s)
+            {
+                trace.Enqueue(s);
+                if (holdFor != null && s.Contains("Feedback_RelatePostData") && s.Contains(holdFor)) held.WaitOne();
+            }
         }
 
         static StubServer.Server StartServer()
@@ -56,6 +64,7 @@ namespace SymeLio.Tests
             var s = StubServer.Server.Start();
             CommonFunction.CommonFunction.FeedbackServer = s.BaseUrl;
             OssClient.LocalRoot = Path.Combine(s.DataDir, "oss");
+            Trace.UseGlobalLock = false;
             Trace.Listeners.Add(new Lines());
             _ = Opener.Urls;
             return s;
@@ -112,6 +121,8 @@ namespace SymeLio.Tests
         }
 
         bool Ended(int ms) => ui.Join(ms);
+
+        static string[] TempCopies() => Directory.GetDirectories(Path.Combine(CommonFunction.CommonFunction.CommonAppDataFolder(Program.AppDataPath), "Temp"), "zip*");
 
         public void Dispose()
         {
@@ -194,6 +205,7 @@ namespace SymeLio.Tests
         public void Submit_UploadsTheLogsAndLinksThem_ClosingMeanwhileOnlyHides()
         {
             Start("-langid ENG -fid F4 -pid 42 -version 9.1 " + Keys);
+            var copies = TempCopies();
             string relateId = NewRecord();
             Ui(() => { Page("WS_APP_SUBMIT", new { relate_id = relateId }); form.Close(); });
             Assert.False(form.Visible);
@@ -208,6 +220,17 @@ namespace SymeLio.Tests
             {
                 Assert.Contains(archive.Entries, e => e.Name == "feedback.log");
             }
+            Assert.Equal(copies, TempCopies());
+        }
+
+        [Fact]
+        public void LogUpload_WithoutItsFolderFailsAndLeavesNoCopy()
+        {
+            Program.access_secret = "demo-key-secret";
+            var copies = TempCopies();
+            var missing = new FeedbackLogUploaderParams { access_key_id = "demo-key-id", pid = 42, pver = "9.1", relate_id = "r1", attachmentPath = Path.Combine(server.DataDir, "missing") };
+            Assert.False(new FeedbackLogUploader().Call(missing));
+            Assert.Equal(copies, TempCopies());
         }
 
         [Fact]
@@ -219,7 +242,17 @@ namespace SymeLio.Tests
             Wait(() => File.Exists(Path.Combine(server.DataDir, "relate", relateId + ".json")));
             Assert.False(Ended(2500));
             Assert.True(form.Visible);
+            // Two more submits: the one that finishes first leaves the app waiting for the held one.
+            string second = NewRecord(), third = NewRecord();
+            holdFor = third;
+            Page("WS_APP_SUBMIT", new { relate_id = third });
+            Page("WS_APP_SUBMIT", new { relate_id = second });
+            var handlers = ((Delegate)typeof(FeedBackMgr).GetField("SubmitCompleted", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(FeedBackMgr.Instance)).GetInvocationList();
+            Assert.Single(handlers, h => h.Target == form);
+            Wait(() => File.Exists(Path.Combine(server.DataDir, "relate", second + ".json")));
             Ui(() => Win32NativeMethods.SendMessage(new HandleRef(null, form.Handle), 3024, IntPtr.Zero, IntPtr.Zero));
+            Assert.False(Ended(2500));
+            held.Set();
             Assert.True(Ended(3000));
 
             Start("-langid ENG -fid F6");
@@ -235,7 +268,7 @@ namespace SymeLio.Tests
         }
 
         [Fact]
-        public void FeedBackMgr_InitLoadsFormAndCredentials_TicketGoesUpWithItsAttachment_NoLogsFails()
+        public void FeedBackMgr_InitLoadsFormAndCredentials_TicketGoesUpWithItsAttachmentOrWithoutLogs_NoTokenFails()
         {
             Program.lang = "JPN"; Program.pid = 42; Program.version = "9.1"; Program.clientSign = "DEV";
             Program.appKey = "demo-app-key"; Program.secrect = "demo-app-secret";
@@ -272,7 +305,27 @@ namespace SymeLio.Tests
             got.Reset();
             mgr.SubmitTicketData(mgr.CreateTicket("Crash", "No logs", "a@b.c"), (s, e) => { ok = ((SubmitTicketEventArgs)e).Success; got.Set(); });
             Assert.True(got.WaitOne(10000));
+            Assert.True(ok);
+            ticket = JObject.Parse(File.ReadAllText(Directory.GetFiles(Path.Combine(server.DataDir, "tickets")).OrderBy(File.GetLastWriteTimeUtc).Last()));
+            Assert.Equal(("No logs", 0), ((string)ticket["content"], ticket["attachments"].Count()));
+
+            // A refused first token request leaves no valid token and no ticket; the refresh timer gets one.
+            var fresh = (FeedBackMgr)Activator.CreateInstance(typeof(FeedBackMgr), true);
+            Program.secrect = "wrong";
+            got.Reset();
+            fresh.GetUserAccessToken("", (s, e) => got.Set());
+            Assert.True(got.WaitOne(10000));
+            Assert.False(fresh.ChekAccessTockenValid());
+            got.Reset();
+            fresh.SubmitTicketData(fresh.CreateTicket("Crash", "No token", "a@b.c"), (s, e) => { ok = ((SubmitTicketEventArgs)e).Success; got.Set(); });
+            Assert.True(got.WaitOne(10000));
             Assert.False(ok);
+            var field = typeof(FeedBackMgr).GetField("userTokenInfo", BindingFlags.NonPublic | BindingFlags.Instance);
+            field.SetValue(fresh, JsonConvert.DeserializeObject<UserTokenInfo>("{\"code\":401,\"msg\":\"invalid client\",\"data\":null}"));
+            Assert.False(fresh.ChekAccessTockenValid());
+            Program.secrect = "demo-app-secret";
+            ((System.Threading.Timer)typeof(FeedBackMgr).GetField("refreshTocken", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(fresh)).Change(0, Timeout.Infinite);
+            Wait(() => fresh.ChekAccessTockenValid());
 
             typeof(FeedBackMgr).GetField("GetAccess_tokenTime", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(mgr, (long)Environment.TickCount - 7201 * 1000L);
             Assert.False(mgr.ChekAccessTockenValid());
