@@ -14,6 +14,7 @@ namespace FeedbackOnline
     using System.Reflection;
     using Newtonsoft.Json;
     using System.Web;
+    using System.Net;
 
     public partial class FeedbackForm : GHostForm
     {
@@ -325,8 +326,8 @@ namespace FeedbackOnline
         }
 
         /// <summary>
-        /// Any navigation failure swaps the web view for the error panel. Nothing here switches it
-        /// back, even when a later show or reset navigates again.
+        /// Any navigation failure swaps the web view for the error panel. A later show or reset
+        /// switches it back before it navigates again.
         /// </summary>
         private void WebView_NavigateError(object sender, WebBrowserNavigateErrorEventArgs e)
         {
@@ -402,10 +403,11 @@ namespace FeedbackOnline
                         {
                             Loger.WriteLine("Feedback Form show");
                             string url = GetParam();
+                            webView.Visible = true;
+                            this.pnlError.Visible = false;
                             webView.Navigate(url);
-                            // This uses the primary screen's work area and assumes it starts at
-                            // (0, 0), unlike OnLoad, which uses this form's own monitor.
-                            Location = new Point(SystemInformation.WorkingArea.Width - Width, SystemInformation.WorkingArea.Height - Height);
+                            // Lower-right corner of the work area of the monitor this form is on.
+                            Location = new Point(Screen.GetWorkingArea(this).Right - Width, Screen.GetWorkingArea(this).Bottom - Height);
                             if (this.WindowState == FormWindowState.Minimized)
                             {
                                 this.WindowState = FormWindowState.Normal;
@@ -527,6 +529,8 @@ namespace FeedbackOnline
                             // Reloads the page so that it picks up the reset values. lang is not
                             // among the reset options.
                             string url = GetParam();
+                            webView.Visible = true;
+                            this.pnlError.Visible = false;
                             webView.Navigate(url);
                         }
                         break;
@@ -630,20 +634,20 @@ namespace FeedbackOnline
         }
 
         /// <summary>
-        /// Values are put in without URL encoding, so a space, &amp; or # in a name or email
-        /// changes the query. A null field becomes an empty string.
+        /// Values are URL-encoded, so a space, &amp; or # in a name or email stays in its value. A
+        /// null field becomes an empty string.
         /// </summary>
         private string GetParam()
         {
             string url = this.baseUrl + string.Format("&user_name={0}&email={1}&pver={2}&did={3}&pid={4}&theme={5}&uid={6}&langId={7}",
-                this.userName,
-                this.email,
-                this.pver,
-                clientSign,
-                this.pid,
-                this.theme,
-                this.uid,
-                this.lang);
+                WebUtility.UrlEncode(this.userName),
+                WebUtility.UrlEncode(this.email),
+                WebUtility.UrlEncode(this.pver),
+                WebUtility.UrlEncode(clientSign),
+                WebUtility.UrlEncode(this.pid),
+                WebUtility.UrlEncode(this.theme),
+                WebUtility.UrlEncode(this.uid),
+                WebUtility.UrlEncode(this.lang));
             return url;
         }
 

@@ -18,6 +18,7 @@ namespace FeedbackOnline
         private IntPtr formHandle;
         private double timeOutMs;
         private DateTime startTime;
+        private int reported;
 
 
         public struct RECT
@@ -45,13 +46,14 @@ namespace FeedbackOnline
         public void Start()
         {
             startTime = DateTime.Now;
+            reported = 0;
             timer.Start();
         }
 
         /// <summary>
         /// Runs on a thread-pool thread, so the callback does not run on the UI thread. The timeout
         /// is checked before the pixels, so a non-white capture taken after the deadline still
-        /// reports false.
+        /// reports false. Ticks may overlap; only the first result is reported, once.
         /// </summary>
         private void Timer_Elapsed(object sender, ElapsedEventArgs e)
         {
@@ -61,15 +63,15 @@ namespace FeedbackOnline
             // timeout gives about 50 captures.
             if ((DateTime.Now - startTime).TotalMilliseconds > timeOutMs)
             {
-                onNonWhiteImageDetected?.Invoke(false);
                 timer.Stop();
+                if (Interlocked.Exchange(ref reported, 1) == 0) onNonWhiteImageDetected?.Invoke(false);
                 bmp.Dispose();
                 return;
             }
             if (IsWhiteImage(bmp) == false)
             {
-                onNonWhiteImageDetected?.Invoke(true);
                 timer.Stop();
+                if (Interlocked.Exchange(ref reported, 1) == 0) onNonWhiteImageDetected?.Invoke(true);
             }
 
             bmp.Dispose();

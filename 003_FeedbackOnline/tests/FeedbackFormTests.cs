@@ -135,11 +135,11 @@ namespace FeedbackOnline.Tests
             typeof(FeedbackForm).Assembly.EntryPoint.Invoke(null, new object[] { new string[0] });
             Assert.Empty(Application.OpenForms.Cast<Form>());
 
-            Start("/userName", "Ann", "/uid", "u1", "/pid", "7");
+            Start("/userName", "Ann & Bo", "/uid", "u1", "/pid", "7");
             Assert.Equal(form.Handle, app.Chat);
             var area = Screen.GetWorkingArea(form);
             Assert.Equal(new Point(area.Right, area.Bottom), new Point(form.Right, form.Bottom));
-            Until(() => Requests().Any(r => r.Contains("user_name=Ann") && r.Contains("uid=u1") && r.EndsWith("langId=1")));
+            Until(() => Requests().Any(r => r.Contains("user_name=Ann+%26+Bo&") && r.Contains("uid=u1") && r.EndsWith("langId=1")));
         }
 
         [Fact]
@@ -158,6 +158,10 @@ namespace FeedbackOnline.Tests
             Until(() => Field<GPanel>("pnlError").Visible);
             Assert.False(Web.Visible);
             Assert.Equal("No network", Field<GLabel>("lbInfo").Text);
+
+            typeof(FeedbackForm).GetField("baseUrl", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(form, server.BaseUrl + "/crm-chatbot/?botkey=t");
+            Send(FeedbackConst.Fb_Show_Feedback_Handle);
+            Until(() => Web.Visible && !Field<GPanel>("pnlError").Visible);
         }
 
         [Fact]
@@ -190,7 +194,7 @@ namespace FeedbackOnline.Tests
             File.WriteAllText(cfg, "/userName Bo /email bo@example.org /clientSign s9 /uid u5 /pid 9 /theme dark");
             Send(FeedbackConst.Fb_Reset_Feedback_Handle, 4242);
             File.Delete(cfg);
-            Until(() => Requests().Last().Contains("user_name=Bo&email=bo@example.org&pver=&did=s9&pid=9&theme=dark&uid=u5&langId=1"));
+            Until(() => Requests().Last().Contains("user_name=Bo&email=bo%40example.org&pver=&did=s9&pid=9&theme=dark&uid=u5&langId=1"));
             Send(FeedbackConst.Fb_Close_Feedback_Handle);
             Until(() => form.IsDisposed);
         }
@@ -234,6 +238,10 @@ namespace FeedbackOnline.Tests
             // The page's text stays near the top: the rest of the browser is white.
             new WindowRegionMonitor(form.Handle, new Rectangle(150, 450, 40, 40), 100, 600, results.Add).Start();
             Assert.True(results.TryTake(out found, 8000) && !found);
+            // Ticks that overlap a slow callback report once.
+            new WindowRegionMonitor(form.Handle, new Rectangle(150, 450, 40, 40), 10, 50, r => { results.Add(r); Thread.Sleep(300); }).Start();
+            Thread.Sleep(1500);
+            Assert.Single(results);
         }
 
         [Fact]
