@@ -47,11 +47,11 @@ namespace DrFone.Setup
                     foreach (var process in processes)
                     {
                         string pname = NameOf(process);
-                        // This matches when the process name appears anywhere inside args[1],
-                        // ignoring case. For example, "drfonebackup;adb" matches the processes
-                        // "adb" and "drfonebackup", and also any process whose name is a shorter
-                        // piece such as "backup".
-                        if (!string.IsNullOrEmpty(pname) && args[1].ToLower().Contains(pname.ToLower()))
+                        // This matches when the process name is one of the ';'-separated names in
+                        // args[1], ignoring case. For example, "drfonebackup;adb" matches the
+                        // processes "adb" and "drfonebackup", but not a shorter piece such as
+                        // "backup".
+                        if (!string.IsNullOrEmpty(pname) && Array.IndexOf(args[1].ToLower().Split(';'), pname.ToLower()) >= 0)
                         {
                             try
                             {
@@ -239,15 +239,23 @@ namespace DrFone.Setup
                 var processes = Process.GetProcesses();
                 foreach (var process in processes)
                 {
-                    string pname = process.ProcessName;
-                    // Processes whose name contains "elevationservice" are never killed. The path
-                    // is matched as a case-insensitive substring of the executable's full path.
-                    if (!string.IsNullOrEmpty(pname) && !pname.ToLower().Contains("elevationservice") && process.MainModule.FileName.ToLower().Contains(path.ToLower()))
+                    // A process whose name or module can't be read, such as a protected one, is
+                    // passed over.
+                    try
                     {
-                        process.Kill();
-                        // The loop stops after the first match, so at most one process is killed
-                        // per call.
-                        break;
+                        string pname = process.ProcessName;
+                        // Processes whose name contains "elevationservice" are never killed. The path
+                        // is matched as a case-insensitive substring of the executable's full path.
+                        if (!string.IsNullOrEmpty(pname) && !pname.ToLower().Contains("elevationservice") && process.MainModule.FileName.ToLower().Contains(path.ToLower()))
+                        {
+                            process.Kill();
+                            // The loop stops after the first match, so at most one process is killed
+                            // per call.
+                            break;
+                        }
+                    }
+                    catch
+                    {
                     }
                 }
             }

@@ -58,10 +58,12 @@ namespace DrFone.Setup.Tests
         [Fact]
         public void Kill_EndsExactlyTheNamedProcesses_AndNothingWithoutNames()
         {
-            pa = Victim(a); pb = Victim(b); pc = Victim(c);
+            pa = Victim(a); pb = Victim(b); pc = Victim(a.Substring(0, a.Length - 1));
             Run(Dir, "kill \"" + a.ToUpper() + ";" + b + "\"");
             Assert.True(pa.WaitForExit(5000));
             Assert.True(pb.WaitForExit(5000));
+            // A name that is only a piece of the argument is not one of its names.
+            Assert.False(pc.WaitForExit(500));
             Run(Dir, "kill");
             Assert.False(pc.WaitForExit(500));
         }
