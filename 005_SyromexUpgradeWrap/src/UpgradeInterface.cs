@@ -90,18 +90,19 @@ namespace Syromex.UpgradeWrap
                 RecordFileHelper.InitPath(app_id);
                 ClientFolder();
                 RecordFileHelper.DeleteOldFile();
-                // This must run after ClientFolder, because it reads s_clientFolder to know where
-                // to unpack the updater, languages and skins.
-                ResourceRelease();//must has
-                CopyNpsFile();
                 AppDomain currentDomain = AppDomain.CurrentDomain;
                 s_KillAppPath = currentDomain.SetupInformation.ApplicationBase;
                 // A file named "UpgradeDebug" in the application base folder turns on debug mode,
-                // which is passed on to tasks and to the updater.
+                // which is passed on to tasks and to the updater, and makes ResourceRelease
+                // refresh the client folder.
                 if (File.Exists(Path.Combine(s_KillAppPath, "UpgradeDebug")))
                 {
                     bDebug = true;
                 }
+                // This must run after ClientFolder, because it reads s_clientFolder to know where
+                // to unpack the updater, languages and skins.
+                ResourceRelease();//must has
+                CopyNpsFile();
                 UpgradeInterface.app_id = app_id;
                 UpgradeInterface.sku = sku;
                 s_trackingID = trackID;
@@ -298,7 +299,7 @@ namespace Syromex.UpgradeWrap
             Dictionary<string, ModuleUpgradeInfo> upgradeDict = new Dictionary<string, ModuleUpgradeInfo>();
             if (moduleId2Info != null && moduleId2Info.ContainsKey(moduleId))
             {
-                ModuleUpgradeInfo info = moduleId2Info[moduleId];
+                ModuleUpgradeInfo info = GetModuleUpgradeInfo(moduleId);
                 if (null != info && info.force_upgrade != 0 && !info.isInstalled)
                 {
                     info.installArguments = installArguments;
@@ -426,8 +427,8 @@ namespace Syromex.UpgradeWrap
             {
                 ModuleUpgradeInfo info = GetModuleUpgradeInfo(data.Key);
                 // Modules that are unknown, or for which no query has run, are left out without
-                // notice.
-                if (info != null)
+                // notice, and so are installed ones on the automatic path.
+                if (info != null && (isShow || !info.isInstalled))
                 {
                     info.installArguments = data.Value;
                     upgradeDict[data.Key] = info;
@@ -594,15 +595,15 @@ namespace Syromex.UpgradeWrap
 
 
         //digit version to  three
-        //example 5.1.0.2-->5.1.0
+        //example 5.1.0.2-->5.1.0, 5.1-->5.1.0, 5-->5.0.0
         private static Dictionary<string, string> VersionLegalize(Dictionary<string, string> moduleId2Ver)
         {
             Dictionary<string, string> modulegId2VerRemote = new Dictionary<string, string>();
             System.Version newVer;
             foreach (KeyValuePair<string, string> data in moduleId2Ver)
             {
-                newVer = new Version(data.Value);
-                modulegId2VerRemote[data.Key] = newVer.ToString(3);
+                newVer = new Version(data.Value.Contains(".") ? data.Value : data.Value + ".0");
+                modulegId2VerRemote[data.Key] = new Version(newVer.Major, newVer.Minor, Math.Max(newVer.Build, 0)).ToString(3);
             }
             return modulegId2VerRemote;
         }

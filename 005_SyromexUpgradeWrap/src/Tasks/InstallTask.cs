@@ -26,24 +26,25 @@ namespace Syromex.UpgradeWrap.Tasks
 		{
 			try
 			{
-				ServiceController serviceController = new ServiceController("Syromex InstallAssist");
-
-				if (serviceController.Status.Equals(ServiceControllerStatus.Stopped))
+				using (ServiceController serviceController = new ServiceController("Syromex InstallAssist"))
 				{
-					if (OSHelper.IsAdministrator())
+					if (serviceController.Status.Equals(ServiceControllerStatus.Stopped))
 					{
-						serviceController.Start();
-						Sleep(3000);
+						if (OSHelper.IsAdministrator())
+						{
+							serviceController.Start();
+							Sleep(3000);
+						}
+						else
+						{
+							UpgradeGATracker.Instance.TrackEvent("Update_Behaviour", "ServiceCheck_Install", "0", null);
+							System.Diagnostics.Trace.WriteLine("user not Is Administrator", "InstallTask.StartService");
+						}
 					}
 					else
 					{
-						UpgradeGATracker.Instance.TrackEvent("Update_Behaviour", "ServiceCheck_Install", "0", null);
-						System.Diagnostics.Trace.WriteLine("user not Is Administrator", "InstallTask.StartService");
+						UpgradeGATracker.Instance.TrackEvent("Update_Behaviour", "ServiceCheck_Install", "1", null);
 					}
-				}
-				else
-				{
-					UpgradeGATracker.Instance.TrackEvent("Update_Behaviour", "ServiceCheck_Install", "1", null);
 				}
 			}
 			catch (Exception ex)
@@ -66,24 +67,30 @@ namespace Syromex.UpgradeWrap.Tasks
 			cacheProgress = 0;
 			Timer tiemr = new Timer(callback_timer, this, 1, 1000);
 
-			ModuleUpgradeInfo toolkitInfo = null;
-			foreach (var moduleUpgrade in m_id2UpgradeInfo)
+			try
 			{
-				if (string.Compare(moduleUpgrade.Key, "com.syromex.drfonewin.toolkit") == 0)
+				ModuleUpgradeInfo toolkitInfo = null;
+				foreach (var moduleUpgrade in m_id2UpgradeInfo)
 				{
-					toolkitInfo = moduleUpgrade.Value;
-					continue;
+					if (string.Compare(moduleUpgrade.Key, "com.syromex.drfonewin.toolkit") == 0)
+					{
+						toolkitInfo = moduleUpgrade.Value;
+						continue;
+					}
+
+					Install(moduleUpgrade.Value, ref bInstallOne);
 				}
 
-				Install(moduleUpgrade.Value, ref bInstallOne);
+				if (toolkitInfo != null)
+				{
+	               Install(toolkitInfo, ref bInstallOne);
+				}
 			}
-
-			if (toolkitInfo != null)
+			finally
 			{
-               Install(toolkitInfo, ref bInstallOne);
+				// Disposed whatever an install throws, so no progress is reported after the task ends.
+				tiemr.Dispose();
 			}
-
-			tiemr.Dispose();
 			OnProgress(98);
 			Sleep(200);
 			if (bInstallOne)
