@@ -491,8 +491,8 @@ namespace SymeLio
 
         /// <summary>
         /// Copies the log folder into its own "zip" subfolder and zips only the .png, .log and .txt
-        /// files found there. The match is case-sensitive. The zip is written into the log folder
-        /// itself.
+        /// files found there. The match is case-sensitive. The zip is written into that copy, which
+        /// the upload helper deletes as a whole, so the logs themselves stay.
         /// </summary>
         private string CreateZipFile()
         {
@@ -506,7 +506,7 @@ namespace SymeLio
                 if (bCpy)
                 {
                     string[] files = Directory.GetFiles(logPath, "*.*", SearchOption.AllDirectories);
-                    zipPath = Path.Combine(attachmentPath, string.Format("{0}.zip", Guid.NewGuid().ToString()));
+                    zipPath = Path.Combine(logPath, string.Format("{0}.zip", Guid.NewGuid().ToString()));
 
                     List<string> Paths = new List<string>();
                     foreach (string file in files)

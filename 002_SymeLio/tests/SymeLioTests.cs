@@ -300,6 +300,7 @@ namespace SymeLio.Tests
             var ticket = JObject.Parse(File.ReadAllText(Directory.GetFiles(Path.Combine(server.DataDir, "tickets")).OrderBy(File.GetLastWriteTimeUtc).Last()));
             Assert.Equal(("Crash", 42, "9.1"), ((string)ticket["title"], (int)ticket["product_id"], (string)ticket["product_version"]));
             Assert.True(File.Exists(Path.Combine(OssClient.LocalRoot, "support-attachments", (string)ticket["attachments"][0]["key"])));
+            Assert.True(File.Exists(Path.Combine(logs, "app.log")));
 
             mgr.AttachmentPath = Directory.CreateDirectory(Path.Combine(server.DataDir, "nologs")).FullName;
             got.Reset();
