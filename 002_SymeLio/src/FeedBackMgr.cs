@@ -61,7 +61,7 @@ namespace SymeLio
                 }
                 // With no token yet, or an error reply without data, a new token is requested
                 // without a refresh token.
-                GetUserAccessToken(userTokenInfo != null && userTokenInfo.data != null ? userTokenInfo.data.access_token : "");
+                GetUserAccessToken(userTokenInfo?.data?.access_token);
 
             }, null, 30 * 60 * 1000, 30 * 60 * 1000);
         }

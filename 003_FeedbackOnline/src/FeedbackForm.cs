@@ -407,7 +407,8 @@ namespace FeedbackOnline
                             this.pnlError.Visible = false;
                             webView.Navigate(url);
                             // Lower-right corner of the work area of the monitor this form is on.
-                            Location = new Point(Screen.GetWorkingArea(this).Right - Width, Screen.GetWorkingArea(this).Bottom - Height);
+                            var workArea = Screen.GetWorkingArea(this);
+                            Location = new Point(workArea.Right - Width, workArea.Bottom - Height);
                             if (this.WindowState == FormWindowState.Minimized)
                             {
                                 this.WindowState = FormWindowState.Normal;
