@@ -46,7 +46,6 @@ namespace Exporter
                 {
                     for (int j = 0; j < table.Columns.Count; j++)
                     {
-                        str = string.Empty;
                         // Line breaks become spaces, so a multi-line message stays on one record
                         // line. "\r\n" goes first so that a pair becomes one space, not two.
                         str = row[j].ToString().Replace("\r\n", " ");
@@ -95,7 +94,6 @@ namespace Exporter
                 {
                     for (int j = 0; j < table.Columns.Count; j++)
                     {
-                        cellData = string.Empty;
                         cellData = row[j].ToString().Replace("\r\n", " ");
                         cellData = cellData.Replace("\r", " ");
                         cellData = cellData.Replace("\n", " ");

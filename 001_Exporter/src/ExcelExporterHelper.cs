@@ -36,14 +36,14 @@ namespace Exporter
         {
             try
             {                
-                var execelData = DataTable2Excel(table, "Sheet1");
+                var excelData = DataTable2Excel(table, "Sheet1");
                 // An existing file is never overwritten, so the export silently does nothing in
                 // that case.
                 if (!File.Exists(excelFullName))
                 {
                     using (FileStream fileStream = new FileStream(excelFullName, FileMode.CreateNew))
                     {
-                        fileStream.Write(execelData, 0, execelData.Length);
+                        fileStream.Write(excelData, 0, excelData.Length);
                         fileStream.Close();
                     }
                 }
@@ -110,7 +110,7 @@ namespace Exporter
                     ICell cell = headerRow.CreateCell(columnCount);
                     // Caption is preferred, since a DataColumn caption defaults to its column
                     // name.
-                    System.String columnName = dt.Columns[columnCount].Caption ?? dt.Columns[columnCount].ColumnName;
+                    string columnName = dt.Columns[columnCount].Caption ?? dt.Columns[columnCount].ColumnName;
                     cell.SetCellValue(columnName);
                     ++columnCount;
                 }

@@ -106,7 +106,7 @@ namespace Exporter
                 pdfWriter = PdfWriter.GetInstance(document, pdfFile);//与PDF document 关联  
 
                 this.border = new ThreadParagraghBorder();
-                // This page event is replaced at line 213 by the header/footer handler. The bubble
+                // This page event is replaced after Open by the header/footer handler. The bubble
                 // border still receives paragraph calls through its own field.
                 this.pdfWriter.PageEvent = border;
                 //创建字体选择器
@@ -179,18 +179,16 @@ namespace Exporter
                 if (!message.IsRight)
                 {
                     border.InitBorderParameter(true);
-                    var para = new Paragraph(selector.Process(data));
+                    paragraph = new Paragraph(selector.Process(data));
                     // Received messages fill the left half of the page, and sent messages fill the
                     // right half. For example, on a 595 pt A4 width the indent is 297.5 pt.
-                    para.IndentationRight = document.PageSize.Width * 1 / 2;
-                    paragraph = para;                    
+                    paragraph.IndentationRight = document.PageSize.Width * 1 / 2;
                 }
                 else
                 {
                     border.InitBorderParameter(true, true);
-                    var para = new Paragraph(selector.Process(data));
-                    para.IndentationLeft = document.PageSize.Width * 1 / 2;
-                    paragraph = para;
+                    paragraph = new Paragraph(selector.Process(data));
+                    paragraph.IndentationLeft = document.PageSize.Width * 1 / 2;
                 }
                 document.Add(paragraph);
                 border.SetActive(false);
