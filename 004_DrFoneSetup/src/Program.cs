@@ -86,14 +86,14 @@ namespace DrFone.Setup
 
             }
 
-            var ikillname = ConfigurationManager.AppSettings["killNames"];
+            var killNames = ConfigurationManager.AppSettings["killNames"];
             var klist = new System.Collections.Generic.List<string>();
-            if (!string.IsNullOrEmpty(ikillname))
+            if (!string.IsNullOrEmpty(killNames))
             {
                 // Configured names are compared exactly against the lowercased ProcessName, which
                 // has no ".exe" extension. Entries must therefore be lowercase, bare names with no
                 // spaces around the separators.
-                klist.AddRange(ikillname.Split(new char[] { ';' }));
+                klist.AddRange(killNames.Split(new char[] { ';' }));
             }
             else
             {
