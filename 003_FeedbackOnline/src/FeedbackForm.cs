@@ -436,20 +436,20 @@ namespace FeedbackOnline
                     // file is missing, the reset does nothing and no navigation happens.
                     case FeedbackConst.Fb_Reset_Feedback_Handle:
                         Loger.WriteLine("reset feedback info");
-                        var string_cfgFilepath = Path.Combine(Path.GetTempPath(), m.WParam.ToString() + ".cfg");
-                        if (File.Exists(string_cfgFilepath))
+                        var cfgFilePath = Path.Combine(Path.GetTempPath(), m.WParam.ToString() + ".cfg");
+                        if (File.Exists(cfgFilePath))
                         {
-                            string str_Cmd = File.ReadAllText(string_cfgFilepath);
-                            var sHandlecfg = str_Cmd.Split(' ');
-                            for (int i = 0; i < sHandlecfg.Length; ++i)
+                            string str_Cmd = File.ReadAllText(cfgFilePath);
+                            var cfgArgs = str_Cmd.Split(' ');
+                            for (int i = 0; i < cfgArgs.Length; ++i)
                             {
-                                string arg = sHandlecfg[i];
+                                string arg = cfgArgs[i];
                                 switch (arg)
                                 {
                                     case "/userName":
                                         try
                                         {
-                                            userName = sHandlecfg[i + 1];
+                                            userName = cfgArgs[i + 1];
                                             Loger.WriteLine("reset userName " + userName);
                                         }
                                         catch (Exception ex)
@@ -460,7 +460,7 @@ namespace FeedbackOnline
                                     case "/email":
                                         try
                                         {
-                                            email = sHandlecfg[i + 1];
+                                            email = cfgArgs[i + 1];
                                             Loger.WriteLine("reset email " + email);
                                         }
                                         catch (Exception ex)
@@ -471,7 +471,7 @@ namespace FeedbackOnline
                                     case "/clientSign":
                                         try
                                         {
-                                            clientSign = sHandlecfg[i + 1];
+                                            clientSign = cfgArgs[i + 1];
                                             Loger.WriteLine("reset clientSign " + clientSign);
                                         }
                                         catch (Exception ex)
@@ -482,7 +482,7 @@ namespace FeedbackOnline
                                     case "/uid":
                                         try
                                         {
-                                            uid = sHandlecfg[i + 1];
+                                            uid = cfgArgs[i + 1];
                                             Loger.WriteLine("uid " + uid);
                                         }
                                         catch (Exception ex)
@@ -493,7 +493,7 @@ namespace FeedbackOnline
                                     case "/pid":
                                         try
                                         {
-                                            pid = sHandlecfg[i + 1];
+                                            pid = cfgArgs[i + 1];
                                             Loger.WriteLine("pid " + pid);
                                         }
                                         catch (Exception ex)
@@ -506,7 +506,7 @@ namespace FeedbackOnline
                                     case "/theme":
                                         try
                                         {
-                                            theme = sHandlecfg[i + 1];
+                                            theme = cfgArgs[i + 1];
                                             string skinText = "Light";
                                             if (!string.IsNullOrEmpty(theme))
                                             {
@@ -619,7 +619,7 @@ namespace FeedbackOnline
             if (string.IsNullOrEmpty(e.Action) || args == null)
                 return;
 
-            CallJsInvoke("WSAppInvoke", args.Json.ToString());
+            CallJsInvoke("WSAppInvoke", args.Json);
         }
         /// <summary>
         /// Calls a global JavaScript function in the page. It does nothing until OnLoad or the
@@ -640,7 +640,7 @@ namespace FeedbackOnline
         /// </summary>
         private string GetParam()
         {
-            string url = this.baseUrl + string.Format("&user_name={0}&email={1}&pver={2}&did={3}&pid={4}&theme={5}&uid={6}&langId={7}",
+            return this.baseUrl + string.Format("&user_name={0}&email={1}&pver={2}&did={3}&pid={4}&theme={5}&uid={6}&langId={7}",
                 WebUtility.UrlEncode(this.userName),
                 WebUtility.UrlEncode(this.email),
                 WebUtility.UrlEncode(this.pver),
@@ -649,7 +649,6 @@ namespace FeedbackOnline
                 WebUtility.UrlEncode(this.theme),
                 WebUtility.UrlEncode(this.uid),
                 WebUtility.UrlEncode(this.lang));
-            return url;
         }
 
 

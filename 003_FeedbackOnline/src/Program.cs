@@ -21,12 +21,12 @@ namespace FeedbackOnline
             {
                 return;
             }
-            bool running;
+            bool createdNew;
             string mutexname = "dr.fone_chatbot";
             // Kept in a static field so the mutex stays held for the process lifetime. A second
             // instance exits silently.
-            mutex = new Mutex(true, mutexname, out running);
-            if (!running)
+            mutex = new Mutex(true, mutexname, out createdNew);
+            if (!createdNew)
             {
                 return;
             }
