@@ -90,8 +90,7 @@ namespace Syromex.UpgradeWrap
                 RecordFileHelper.InitPath(app_id);
                 ClientFolder();
                 RecordFileHelper.DeleteOldFile();
-                AppDomain currentDomain = AppDomain.CurrentDomain;
-                s_KillAppPath = currentDomain.SetupInformation.ApplicationBase;
+                s_KillAppPath = AppDomain.CurrentDomain.SetupInformation.ApplicationBase;
                 // A file named "UpgradeDebug" in the application base folder turns on debug mode,
                 // which is passed on to tasks and to the updater, and makes ResourceRelease
                 // refresh the client folder.
@@ -144,8 +143,7 @@ namespace Syromex.UpgradeWrap
             IAsyncTask asyncTask = OnAsynQueryUpgrade(moduleId2Ver);
             // This blocks the caller until the query task finishes. The result comes from the
             // task.
-            bool result = asyncTask.WaitDone();
-            return result;
+            return asyncTask.WaitDone();
         }
 
 
@@ -625,7 +623,7 @@ namespace Syromex.UpgradeWrap
                 {
                     // This call only validates the name. An unknown culture throws, and the catch
                     // below falls back to "en-US".
-                    System.Globalization.CultureInfo cultureInfo = System.Globalization.CultureInfo.GetCultureInfo(language);
+                    System.Globalization.CultureInfo.GetCultureInfo(language);
                 }
                 if (string.IsNullOrEmpty(language))
                 {
@@ -745,10 +743,9 @@ namespace Syromex.UpgradeWrap
                     System.Diagnostics.Trace.WriteLine(s_clientFolder + ex.ToString(), "UpgradeInterface.DeleteDirError");
                 }
             }
-            string name = "";
+            string name = "SharpUpgrade.exe";
             try
             {
-                name = "SharpUpgrade.exe";
                 string desName = Path.Combine(s_clientFolder, name);
                 // The hash check is what refreshes a stale updater. Extraction further down skips
                 // files that already exist, so the only way a changed SharpUpgrade.exe gets
@@ -756,7 +753,7 @@ namespace Syromex.UpgradeWrap
                 if (string.IsNullOrEmpty(desName) || File.Exists(desName))
                 {
                     //Compares the consistency of two files
-                    bool flag = false;
+                    bool sameFile = false;
                     string resourceName = "";
                     HashAlgorithm hashAlgorithm = HashAlgorithm.Create();
                     string[] names = Assembly.GetExecutingAssembly().GetManifestResourceNames();
@@ -774,12 +771,12 @@ namespace Syromex.UpgradeWrap
                     byte[] hashValue2 = hashAlgorithm.ComputeHash(stream2);
                     stream2.Close();
                     // Comparing the hex strings of both hashes tests byte equality. Any mismatch,
-                    // including a different length, leaves flag false.
+                    // including a different length, leaves sameFile false.
                     if (BitConverter.ToString(hashValue1) == BitConverter.ToString(hashValue2))
                     {
-                        flag = true;
+                        sameFile = true;
                     }
-                    if (!flag)
+                    if (!sameFile)
                     {
                         Directory.Delete(s_clientFolder, true);
                     }
@@ -792,10 +789,10 @@ namespace Syromex.UpgradeWrap
                 Trace.WriteLine("SharpUpgrade.exe error!", "UpgradeWrap.ResourceRelease");
             }
             CreateDir(s_clientFolder);
-            string dataFolder = Path.Combine(s_clientFolder, "Languages");
-            CreateDir(dataFolder);
-            string serviceFolder = Path.Combine(Path.Combine(s_clientFolder, "Skin"), "Default");
-            CreateDir(serviceFolder);
+            string languageFolder = Path.Combine(s_clientFolder, "Languages");
+            CreateDir(languageFolder);
+            string skinFolder = Path.Combine(Path.Combine(s_clientFolder, "Skin"), "Default");
+            CreateDir(skinFolder);
             try
             {
                 string[] allowFiles = { "Newtonsoft.Json.dll", "WUL.Core.dll", "WUL.Ctrls.dll", "WUL.Ctrls.Html.dll", "WUL.Localization.dll", "WUL.Zip.dll", "CurlSharp.dll", "SharpUpgrade.exe", "SharpUpgrade.exe.config", "data_api.dll", "bspatch.exe", "PidConfig.cfg", "SensorsSdk.dll", "SensorsTracker.dll", "Utilities.dll", "WSCoreKit.dll", "msvcp120.dll","msvcp140.dll", "msvcr120.dll", "vcruntime140.dll" };
@@ -810,62 +807,62 @@ namespace Syromex.UpgradeWrap
 
                 foreach (var resName in resNames)
                 {
-                    String path2 = String.Empty;
-                    string path3 = String.Empty;
+                    String targetPath = String.Empty;
+                    string assemblyCopyPath = String.Empty;
                     if (resName.StartsWith(langPre))
                     {
                         // Length + 1 strips the resource prefix and the dot after it. For example,
                         // "...Resources.Languages.x.json" becomes "x.json".
                         string langName = resName.Substring(langPre.Length + 1);
-                        path2 = Path.Combine(dataFolder, langName);
+                        targetPath = Path.Combine(languageFolder, langName);
                     }
                     else if (resName.StartsWith(skinPre))
                     {
                         string skinName = resName.Substring(skinPre.Length + 1);
-                        path2 = Path.Combine(serviceFolder, skinName);
+                        targetPath = Path.Combine(skinFolder, skinName);
                     }
                     else if (resName.StartsWith(libCurlPre))
                     {
                         string libCurlName = resName.Substring(libCurlPre.Length + 1);
-                        path2 = Path.Combine(s_clientFolder, libCurlName);
+                        targetPath = Path.Combine(s_clientFolder, libCurlName);
                         // Each libcurl resource is written twice: into the client folder for the
                         // updater, and next to this assembly for this process.
-                        path3 = Path.Combine(path, libCurlName);
+                        assemblyCopyPath = Path.Combine(path, libCurlName);
                     }
                     else
                     {
                         // A resource that matches no prefix is extracted only if its name ends
                         // with one of the allowed file names. Every other resource is skipped,
-                        // because path2 stays empty.
+                        // because targetPath stays empty.
                         foreach (string allowFile in allowFiles)
                         {
                             if (resName.EndsWith(allowFile))
                             {
-                                path2 = Path.Combine(s_clientFolder, allowFile);
+                                targetPath = Path.Combine(s_clientFolder, allowFile);
                             }
                         }
                     }
 
                     // Files that already exist are never overwritten. Updated content only arrives
                     // after the folder has been deleted above.
-                    if (!string.IsNullOrEmpty(path2) && !File.Exists(path2))
+                    if (!string.IsNullOrEmpty(targetPath) && !File.Exists(targetPath))
                     {
                         using (var stream = Assembly.GetExecutingAssembly().GetManifestResourceStream(resName))
                         {
-                            StreamHelper.CopyTo(stream, path2);
+                            StreamHelper.CopyTo(stream, targetPath);
                         }
                     }
-                    RecordFileHelper.AddSecurityControll2File(path2);
+                    RecordFileHelper.AddSecurityControll2File(targetPath);
 
 
-                    if (!string.IsNullOrEmpty(path3) && !File.Exists(path3))
+                    if (!string.IsNullOrEmpty(assemblyCopyPath) && !File.Exists(assemblyCopyPath))
                     {
                         using (var stream2 = Assembly.GetExecutingAssembly().GetManifestResourceStream(resName))
                         {
-                            StreamHelper.CopyTo(stream2, path3);
+                            StreamHelper.CopyTo(stream2, assemblyCopyPath);
                         }
                     }
-                    RecordFileHelper.AddSecurityControll2File(path3);
+                    RecordFileHelper.AddSecurityControll2File(assemblyCopyPath);
                 }
             }
             catch (Exception ex)
@@ -882,8 +879,8 @@ namespace Syromex.UpgradeWrap
             string codeBase = Assembly.GetExecutingAssembly().CodeBase;
             UriBuilder uri = new UriBuilder(codeBase);
             string path = Path.GetDirectoryName(Uri.UnescapeDataString(uri.Path));
-            string clientFolder = Path.Combine(path, "NPS");
-            if (!Directory.Exists(clientFolder))
+            string npsFolder = Path.Combine(path, "NPS");
+            if (!Directory.Exists(npsFolder))
             {
                 // When there is no NPS folder next to this assembly, nothing is copied.
                 return;
@@ -892,25 +889,25 @@ namespace Syromex.UpgradeWrap
             CreateDir(newFolder);
             try
             {
-                DirectoryInfo clientdir = new DirectoryInfo(clientFolder);
-                CopyFile(clientdir, newFolder);
+                DirectoryInfo npsDir = new DirectoryInfo(npsFolder);
+                CopyFile(npsDir, newFolder);
                 // The source NPS folder is removed only after the whole copy has succeeded. If
                 // anything fails, the source is left in place.
-                Directory.Delete(clientFolder, true);
+                Directory.Delete(npsFolder, true);
             }
             catch (Exception ex) { Trace.WriteLine("[Error] [UpgradeWrap][CopyNpsFile]" + ex); }
         }
         private static void CopyFile(DirectoryInfo folders, string lastPath)
         {
-            string desName2 = string.Empty;
+            string fileName = string.Empty;
             foreach (FileInfo file in folders.GetFiles())
             {
                 if (file.Exists)
                 {
                     // The substring keeps the leading separator, so appending it to lastPath gives
                     // a full target path. Existing files are overwritten.
-                    desName2 = file.FullName.Substring(file.FullName.LastIndexOf(Path.DirectorySeparatorChar));
-                    file.CopyTo(lastPath + desName2, true);
+                    fileName = file.FullName.Substring(file.FullName.LastIndexOf(Path.DirectorySeparatorChar));
+                    file.CopyTo(lastPath + fileName, true);
                 }
             }
             foreach (DirectoryInfo dir in folders.GetDirectories())

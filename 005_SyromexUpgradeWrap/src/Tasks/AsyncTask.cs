@@ -168,11 +168,11 @@ namespace Syromex.UpgradeWrap.Tasks
 			try
 			{
 				WaitHandle[] handles = new WaitHandle[tasks.Length];
-				int ixd = 0;
+				int idx = 0;
 				foreach (IAsyncTask asyncTask in tasks)
 				{
-					handles[ixd] = asyncTask.AsyncWaitHandle;
-					ixd++;
+					handles[idx] = asyncTask.AsyncWaitHandle;
+					idx++;
 				}
 
 				return WaitHandle.WaitAll(handles, millisecondsTimeout, true);
@@ -198,11 +198,11 @@ namespace Syromex.UpgradeWrap.Tasks
 			try
 			{
 				WaitHandle[] handles = new WaitHandle[tasks.Length];
-				int ixd = 0;
+				int idx = 0;
 				foreach (IAsyncTask asyncTask in tasks)
 				{
-					handles[ixd] = asyncTask.AsyncWaitHandle;
-					ixd++;
+					handles[idx] = asyncTask.AsyncWaitHandle;
+					idx++;
 				}
 
 				int index = WaitHandle.WaitAny(handles, millisecondsTimeout, true);
@@ -303,7 +303,7 @@ namespace Syromex.UpgradeWrap.Tasks
 
 		public bool ExecuteTask(IAsyncTask task)
 		{
-			return ExecuteTask(task, (object)null);
+			return ExecuteTask(task, null);
 		}
 
 		public bool ExecuteTask(AsyncTask task)

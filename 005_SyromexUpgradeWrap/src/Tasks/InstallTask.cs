@@ -57,15 +57,13 @@ namespace Syromex.UpgradeWrap.Tasks
 		{
 			bool IsSucess = false;
 
-			int count = m_id2UpgradeInfo.Count;
-
 			OnProgress(0);
 			StartService();
 		
 			bool bInstallOne = false;
 			TimerCallback callback_timer = new TimerCallback(SimulationProgress);
 			cacheProgress = 0;
-			Timer tiemr = new Timer(callback_timer, this, 1, 1000);
+			Timer timer = new Timer(callback_timer, this, 1, 1000);
 
 			try
 			{
@@ -89,7 +87,7 @@ namespace Syromex.UpgradeWrap.Tasks
 			finally
 			{
 				// Disposed whatever an install throws, so no progress is reported after the task ends.
-				tiemr.Dispose();
+				timer.Dispose();
 			}
 			OnProgress(98);
 			Sleep(200);
@@ -105,9 +103,9 @@ namespace Syromex.UpgradeWrap.Tasks
 			string install_start_time;
 			string install_end_time;
 			UpgradeWasHelpers.DownloadParamsDict.Clear();
-			string uadrlConfigPath = System.IO.Path.Combine(RecordFileHelper.AppIdPath, "UpgradeParams.cfg");
+			string cfgPath = System.IO.Path.Combine(RecordFileHelper.AppIdPath, "UpgradeParams.cfg");
 
-			UpgradeWasHelpers.ReadUpgradeParamsJson(uadrlConfigPath);
+			UpgradeWasHelpers.ReadUpgradeParamsJson(cfgPath);
 			DownloadParams downloadParams = UpgradeWasHelpers.DownloadParamsDict[info.module_id];
 			string packagePath = downloadParams.LocadPath;
 
@@ -118,9 +116,9 @@ namespace Syromex.UpgradeWrap.Tasks
 
 			Dictionary<string, object> updateParamsDict = new Dictionary<string, object>();
 			updateParamsDict.Add("product_id", reportParams.pid);
-			updateParamsDict.Add("old_version", downloadParams.Version); ;
+			updateParamsDict.Add("old_version", downloadParams.Version);
 			updateParamsDict.Add("new_version", reportParams.version);
-			updateParamsDict.Add("is_force_upgrade", checkUpgradeFile.is_force == "true" || checkUpgradeFile.is_force == "1" ? true : false); ;
+			updateParamsDict.Add("is_force_upgrade", checkUpgradeFile.is_force == "true" || checkUpgradeFile.is_force == "1");
 			updateParamsDict.Add("is_silence_upgrade", false);
 			updateParamsDict.Add("is_full_pkg_upgrade", true);
 			updateParamsDict.Add("upgrader_error", 0);
@@ -195,8 +193,7 @@ namespace Syromex.UpgradeWrap.Tasks
 
 			if (dwProcessId > 0)
 			{
-				int i = 0;
-				i = 8;
+				int i = 8;
 				try
 				{
 					while (true)
@@ -278,9 +275,9 @@ namespace Syromex.UpgradeWrap.Tasks
 				WasDict.Add("install_status", "finish");
 				WasDict.Add("is_roll_back_upgrade", false);
 				if (!isSuccess) {
-					Dictionary<string, object> updateParamsDict6 = new Dictionary<string, object>();
-					updateParamsDict6.Add("upgrader_error", 1);
-					UpgradeWasHelpers.UpdateUpgradeValues(updateParamsDict6);
+					Dictionary<string, object> updateParamsDict = new Dictionary<string, object>();
+					updateParamsDict.Add("upgrader_error", 1);
+					UpgradeWasHelpers.UpdateUpgradeValues(updateParamsDict);
 				}
 				UpgradeWasHelpers.SensorsTrace("upgrader_install", WasDict);
 
