@@ -603,7 +603,7 @@ namespace SymeLio
 
         private AliSTSInfo aliSTSInfo;
 
-        public AliSTSInfo UserTokenData
+        public AliSTSInfo STSInfo
         {
             get
             {

@@ -36,12 +36,10 @@ namespace SymeLio
 
         public override string ToString()
         {
-           string result = JsonConvert.SerializeObject(this, new JsonSerializerSettings
+            return JsonConvert.SerializeObject(this, new JsonSerializerSettings
             {
                 StringEscapeHandling = StringEscapeHandling.EscapeNonAscii
             });
-
-            return result;
         }
     }
 

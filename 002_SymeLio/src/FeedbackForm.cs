@@ -380,11 +380,9 @@ namespace SymeLio
             switch (m.Msg)
             {
                 case (int)WM_COPYDATA:
-                    CopyDataStruct temp = new CopyDataStruct();
-                    Type pType = temp.GetType();
                     // lParam points to a COPYDATASTRUCT, which is copied into the local layout.
-                    temp = (CopyDataStruct)m.GetLParam(pType);
-                    HandlerReveivedMessage(temp);
+                    CopyDataStruct copyData = (CopyDataStruct)m.GetLParam(typeof(CopyDataStruct));
+                    HandlerReveivedMessage(copyData);
                     break;
             }
         }
@@ -458,12 +456,11 @@ namespace SymeLio
             }
         }
 
-        void FeedBackMgr_SubmitCompleted(bool s, string message)
+        void FeedBackMgr_SubmitCompleted(bool success, string message)
         {
-            // s is the success flag of the upload.
             if (Interlocked.Decrement(ref uploadsRunning) == 0)
             {
-                this.submitState = s ? SubmitState.SubmitSuccess : SubmitState.SubmitFailed;
+                this.submitState = success ? SubmitState.SubmitSuccess : SubmitState.SubmitFailed;
             }
         }
 
@@ -519,7 +516,7 @@ namespace SymeLio
             // Only forwarded when an action name exists and the arguments carry JSON.
             if (!(string.IsNullOrEmpty(e.Action) || actionArgs == null))
             {
-                this.CallJsInvoke("WSAppInvoke", actionArgs.Json.ToString());
+                this.CallJsInvoke("WSAppInvoke", actionArgs.Json);
             }
         }
 

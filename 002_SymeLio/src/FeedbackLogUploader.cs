@@ -222,7 +222,7 @@ namespace SymeLio
                 try
                 {
                     tc.Headers.Add("Content-Type", "application/json");
-                    string url = string.Format(FeedBackConst.apiGetFeedbackLogRelateURL);
+                    string url = FeedBackConst.apiGetFeedbackLogRelateURL;
                     Loger.WriteLine(string.Format("RelateFeedBack url: {0}", url), LogLevel.Debug);
                     FeedbackAliSTSData data = sts.data;
                     string https = string.Format("https://{0}.{1}/{2}", data.BucketName, data.EndPoint, log_url);
@@ -238,7 +238,7 @@ namespace SymeLio
 
                     TcpSendReporter.Instance.Send("Feedback_RelatePostData", postData);
                     Loger.WriteLine(string.Format("RelateFeedBack post data: {0}", postData), LogLevel.Debug);
-                    string response = tc.UploadString(url, "Post", postData.ToString());
+                    string response = tc.UploadString(url, "Post", postData);
                     Loger.WriteLine(string.Format("RelateFeedBack post result: {0}", response), LogLevel.Debug);
                     TcpSendReporter.Instance.Send("Feedback_RelateResultData", response);
                     Loger.WriteLine(response, LogLevel.Debug);
@@ -296,11 +296,11 @@ namespace SymeLio
                 zipPath = Path.Combine(tempPath, $"{Guid.NewGuid().ToString()}.zip");
                 try
                 {
-                    string ZipPath = Path.Combine(Application.StartupPath, "zip.exe");
+                    string zipExePath = Path.Combine(Application.StartupPath, "zip.exe");
                     // The external zip.exe is tried first, and the in-process zip is the fallback
                     // when it reports failure. Exceptions from either one are only logged, so the
                     // returned path may name no file.
-                    bool bZ = ZipExHelper.CompressDirectory(ZipPath, destDirPath, zipPath);
+                    bool bZ = ZipExHelper.CompressDirectory(zipExePath, destDirPath, zipPath);
                     if (!bZ)
                     {
                         Loger.WriteLine("CompressDirectory failed: ", LogLevel.Debug);

@@ -27,8 +27,7 @@ namespace SymeLio
         public static RemoteFeedBackHelper CreateInstance(RegistrationConnectionType connectionType)
         {
             // SingleUse registration: each call gets its own helper process.
-            object obj = RemotingHelper.CreateRemotingInstance("FeedBackHelper.exe", typeof(RemoteFeedBackHelper), connectionType);
-            return (RemoteFeedBackHelper)obj;
+            return (RemoteFeedBackHelper)RemotingHelper.CreateRemotingInstance("FeedBackHelper.exe", typeof(RemoteFeedBackHelper), connectionType);
         }
 
         public static bool RegisterFactory()

@@ -61,8 +61,8 @@ namespace SymeLio
         }
 
         /// <summary>
-        /// These raise-helpers copy nothing. A handler removed between the null check and the call
-        /// is still invoked.
+        /// These raise-helpers copy nothing: they read the event twice, so removing the last handler
+        /// between the null check and the call makes the call throw.
         /// </summary>
         private void OnJsCallChanged(object sender, BaseEventArgs e)
         {
@@ -314,10 +314,7 @@ namespace SymeLio
         {
             get
             {
-                var sp = Environment.SpecialFolder.ApplicationData;
-                string path = Environment.GetFolderPath(sp);
-                string folderName = Path.Combine(path, Application.CompanyName, appDataFolderName);
-                return folderName;
+                return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), Application.CompanyName, appDataFolderName);
             }
         }
         public static long hWnd = 0;
@@ -463,9 +460,8 @@ namespace SymeLio
             InitLog();
 
             Trace.WriteLine("args:");
-            List<string> list = new List<string>(args);
             bool hideNext = false;
-            foreach (var item in list)
+            foreach (var item in args)
             {
                 Trace.WriteLine(hideNext ? "***" : item);
                 // The item after -token, -secrect or -aks is logged as "***". A new flag that

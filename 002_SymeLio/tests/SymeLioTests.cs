@@ -122,7 +122,11 @@ namespace SymeLio.Tests
 
         bool Ended(int ms) => ui.Join(ms);
 
-        static string[] TempCopies() => Directory.GetDirectories(Path.Combine(CommonFunction.CommonFunction.CommonAppDataFolder(Program.AppDataPath), "Temp"), "zip*");
+        static string[] TempCopies()
+        {
+            string temp = Path.Combine(CommonFunction.CommonFunction.CommonAppDataFolder(Program.AppDataPath), "Temp");
+            return Directory.Exists(temp) ? Directory.GetDirectories(temp, "zip*") : new string[0];
+        }
 
         public void Dispose()
         {
@@ -283,7 +287,7 @@ namespace SymeLio.Tests
 
             AliSTSInfo sts = null;
             got.Reset();
-            mgr.GetAliCredentialInfo("rw", (s, e) => { sts = ((AliSTSEventArgs)e).UserTokenData; got.Set(); });
+            mgr.GetAliCredentialInfo("rw", (s, e) => { sts = ((AliSTSEventArgs)e).STSInfo; got.Set(); });
             Assert.True(got.WaitOne(10000));
             Assert.Equal("support-attachments", sts.data.bucket);
 
