@@ -43,6 +43,7 @@ namespace DrFone.Setup
                         return;
                     }
 
+                    var names = args[1].ToLower().Split(';');
                     var processes = Process.GetProcesses();
                     foreach (var process in processes)
                     {
@@ -51,7 +52,7 @@ namespace DrFone.Setup
                         // args[1], ignoring case. For example, "drfonebackup;adb" matches the
                         // processes "adb" and "drfonebackup", but not a shorter piece such as
                         // "backup".
-                        if (!string.IsNullOrEmpty(pname) && Array.IndexOf(args[1].ToLower().Split(';'), pname.ToLower()) >= 0)
+                        if (!string.IsNullOrEmpty(pname) && Array.IndexOf(names, pname.ToLower()) >= 0)
                         {
                             try
                             {
